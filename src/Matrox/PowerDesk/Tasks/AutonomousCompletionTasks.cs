@@ -1,0 +1,41 @@
+using System;
+
+using Matrox.PowerDesk.Plugins;
+using Matrox.PowerDesk.DriverNotify;
+
+namespace Matrox.PowerDesk.Tasks
+{
+	internal class AutonomousCompletionTasks : MarshalByRefObject, IStartable
+	{
+		#region LifeTime
+
+        bool IStartable.Initialize()
+		{
+            return true;
+        }
+
+        bool IStartable.Start()
+        {
+            Plugins.HardwareNotifications hwNotify = (Plugins.HardwareNotifications)PluginInstances.GetPlugin(typeof(Plugins.HardwareNotifications));
+            hwNotify.CompletionTasksPending += new HardwareNotifications.CompletionTasksPendingHandler(TaskRequest);
+            return true;
+        }
+
+        void IStartable.Stop()
+        {
+        }
+
+		#endregion
+
+        
+        private void TaskRequest(object sender, CompletionTaskEventArgs e)
+        {
+            foreach (ICompletionTask task in e.CompletionTasks)
+            {
+                if (!task.Execute())
+                    return;
+            }
+            return;
+        }         
+	}
+}
