@@ -435,7 +435,7 @@ namespace Matrox.PowerDesk
                 }
                 catch (Exception e)
                 {
-                    Log.WriteException(e);
+                    DiagnosticLog.LogException(e);
                 }
                 finally
                 {

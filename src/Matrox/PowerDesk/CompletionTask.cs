@@ -332,6 +332,16 @@ namespace Matrox.PowerDesk
             private partial class CompletionTaskSetCursorPosition : ICompletionTask
         {
             private System.Drawing.Point mPosition;
+            /// <summary>
+            /// The task's cursor position is relative to the display; adding the display area's
+            /// top-left makes it a desktop position.
+            /// </summary>
+            public CompletionTaskSetCursorPosition(IAttachedDisplay display, Escapes.gcDrvCompletionTask task)
+            {
+                mPosition = new System.Drawing.Point(
+                    task.poTaskInfo.poCursorPos.ulXPos + display.Area.Left,
+                    task.poTaskInfo.poCursorPos.ulYPos + display.Area.Top);
+            }
             public override bool Equals(Object src)
             {
                 if (src == null || !(src is CompletionTaskSetCursorPosition)) return false;
@@ -401,7 +411,7 @@ namespace Matrox.PowerDesk
                 }
                 catch (Exception e)
                 {
-                    Log.WriteException(e);
+                    DiagnosticLog.LogException(e);
                     return false;
                 }
                 return true;

@@ -136,7 +136,8 @@ namespace Matrox.PowerDesk
 			mWindow = new CustomSystemEventsNativeWindow(this);
 			// The handle must exist before the session registration below. Registration only runs
 			// on Windows 5.1 or later; on older versions no session events are raised.
-			mWindow.CreateHandle(new CreateParams());
+			// An empty caption rather than none: the X11 window system of Mono refuses a null one.
+			mWindow.CreateHandle(new CreateParams() { Caption = String.Empty });
 
 			// Register to receive session change notifications for this session only
 			if (System.Environment.OSVersion.Version.CompareTo(new System.Version(5, 1)) >= 0)

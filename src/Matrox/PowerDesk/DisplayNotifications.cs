@@ -241,7 +241,7 @@ namespace Matrox.PowerDesk
             }
             catch( Exception exception )
             {
-                Log.WriteException( exception );
+                DiagnosticLog.LogException( exception );
             }
         }
         

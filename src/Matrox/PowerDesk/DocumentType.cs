@@ -49,7 +49,7 @@ namespace Matrox.PowerDesk
 			}
 			catch (Exception ex)
 			{
-				Log.WriteException(ex);
+				DiagnosticLog.LogException(ex);
 			}
 
 			return result;

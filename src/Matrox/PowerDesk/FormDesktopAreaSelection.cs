@@ -469,7 +469,7 @@ namespace Matrox.PowerDesk
 					mBackupBitmap.Height,
 					hdcScreen,
 					0,0,
-					(UInt32)RasterOp.SRCCOPY );
+					Win32Gdi.ROP_FLAGS.SRCCOPY );
 				
 				mRealRegionGraphic.ReleaseHdc( hdcScreen );
 				mBackupRegionGraphic.ReleaseHdc( hdcBackup );

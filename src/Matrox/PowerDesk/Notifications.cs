@@ -67,7 +67,7 @@ namespace Matrox.PowerDesk
                     catch (Exception e)
                     {
                         // log it out, to be sure
-                        Log.WriteException(e);
+                        DiagnosticLog.LogException(e);
                     }
                 }
 			}

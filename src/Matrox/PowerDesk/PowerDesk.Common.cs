@@ -339,4 +339,8 @@ namespace Matrox.PowerDesk
 			get;
 		}
 	}
+
+	internal interface IAttributesApplier: IApplier
+	{
+	}
 }

@@ -192,6 +192,7 @@ public interface IPowerDeskCompatibleMonitor
    bool DDCCompliant { get; }
    bool GTFCompliant { get; }
    void SetMonitorRange();
+   void ForceConfigurationApply();
 }
 public interface IProcAmp
 {

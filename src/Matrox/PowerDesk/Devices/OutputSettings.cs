@@ -211,7 +211,7 @@ namespace Matrox.PowerDesk.Devices
 					Notifications.Notify(
 						ChangeNotification
 						,(IOutput)mOutput
-						,sender
+						,new object[] {sender}
 					);
 				}
 			}

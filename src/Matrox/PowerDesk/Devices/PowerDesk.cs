@@ -5,7 +5,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using Microsoft.Win32;
-using Matrox.PowerDesk.Configuration;
 using Matrox.PowerDesk.Win32Wrapper;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -163,7 +162,7 @@ namespace Matrox.PowerDesk.Devices
                         lDevMode.dmSize = (short)Marshal.SizeOf(lDevMode);
                         // Start from the registry mode so that only the fields named in dmFields
                         // below are changed.
-                        Win32Display.EnumDisplaySettingsEx(Info.DeviceName, (int)Win32Display.EnumDisplaySettings.ENUM_REGISTRY_SETTINGS, ref lDevMode, 0);
+                        Win32Display.EnumDisplaySettingsEx(Info.DeviceName, Win32Display.ENUM_FLAGS.REGISTRY_SETTINGS, ref lDevMode, 0);
                         // data to be changed
                         lDevMode.dmPelsWidth = 0;
                         lDevMode.dmPelsHeight = 0;
@@ -176,6 +175,42 @@ namespace Matrox.PowerDesk.Devices
                         Win32Display.ResetAllDisplaySettings();
                     }
                 }
+            }
+
+            /// the modes the display lists, in driver order
+            Mode[] IDisplay.AvailableModes
+            {
+                get
+                {
+                    Validate(this);
+                    return EnumModes(Info.DeviceName, 0);
+                }
+            }
+
+            /// the modes the display lists, with those the monitor may not support (EDS_RAWMODE)
+            Mode[] IDisplay.AvailableRawModes
+            {
+                get
+                {
+                    Validate(this);
+                    return EnumModes(Info.DeviceName, Win32Display.EDS_FLAGS.RAWMODE);
+                }
+            }
+
+            private static Mode[] EnumModes(string deviceName, int flags)
+            {
+                ArrayList modes = new ArrayList();
+                Win32Display.DEVMODE lDevMode = new Win32Display.DEVMODE();
+                lDevMode.dmSize = (short)Marshal.SizeOf(lDevMode);
+                for (int modeNum = 0; Win32Display.EnumDisplaySettingsEx(deviceName, modeNum, ref lDevMode, flags); modeNum++)
+                {
+                    Mode mode = new Mode();
+                    mode.Size = new Size(lDevMode.dmPelsWidth, lDevMode.dmPelsHeight);
+                    mode.PixelDepth = lDevMode.dmBitsPerPel;
+                    mode.Frequency = lDevMode.dmDisplayFrequency;
+                    modes.Add(mode);
+                }
+                return (Mode[])modes.ToArray(typeof(Mode));
             }
 
             bool IDisplay.AttachToDesktop(ModeChange mode)
@@ -308,7 +343,7 @@ namespace Matrox.PowerDesk.Devices
                 // Registry settings count as usable only if the call succeeds and both width and
                 // height are flagged and positive. Any failure falls through to the defaults
                 // below.
-                if (Win32Display.EnumDisplaySettingsEx(Info.DeviceName, (int)Win32Display.EnumDisplaySettings.ENUM_REGISTRY_SETTINGS, ref lDevMode, (int)0) == false ||
+                if (Win32Display.EnumDisplaySettingsEx(Info.DeviceName, Win32Display.ENUM_FLAGS.REGISTRY_SETTINGS, ref lDevMode, (int)0) == false ||
                     (lDevMode.dmFields & Win32Display.DM_PELSWIDTH) != Win32Display.DM_PELSWIDTH ||
                     (lDevMode.dmFields & Win32Display.DM_PELSHEIGHT) != Win32Display.DM_PELSHEIGHT ||
                     ((lDevMode.dmFields & Win32Display.DM_PELSWIDTH) == Win32Display.DM_PELSWIDTH && lDevMode.dmPelsWidth <= 0) ||
@@ -386,7 +421,7 @@ namespace Matrox.PowerDesk.Devices
                 lDevMode.dmSize = (short)Marshal.SizeOf(lDevMode);
                 // Saved coordinates are tried only when the registry mode actually carries a
                 // position field.
-                if (Win32Display.EnumDisplaySettingsEx(Info.DeviceName, (int)Win32Display.EnumDisplaySettings.ENUM_REGISTRY_SETTINGS, ref lDevMode, (int)0) == true &&
+                if (Win32Display.EnumDisplaySettingsEx(Info.DeviceName, Win32Display.ENUM_FLAGS.REGISTRY_SETTINGS, ref lDevMode, (int)0) == true &&
                     (lDevMode.dmFields & Win32Display.DM_POSITION) == Win32Display.DM_POSITION)
                 {
                     registryCoordsValid = true;
@@ -490,7 +525,7 @@ namespace Matrox.PowerDesk.Devices
                 {
                     // Errors are logged, not rethrown. The identifier keeps the most recent value
                     // written into uid.
-                    Log.WriteException(e);
+                    DiagnosticLog.LogException(e);
                 }
 
                 return uid;
@@ -649,7 +684,7 @@ namespace Matrox.PowerDesk.Devices
                 }
                 catch (Exception e)
                 {
-                    Log.WriteException(e);
+                    DiagnosticLog.LogException(e);
                 }
                 return adapterIndex;
             }

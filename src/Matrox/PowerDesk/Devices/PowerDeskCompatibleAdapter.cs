@@ -566,7 +566,7 @@ namespace Matrox.PowerDesk.Devices
 							}
 								//G400
 							else
-								switch( ThisAdapterInfo.mBoardInfo.ProductID & 0xE0 )
+								switch( ThisAdapterInfo.mBoardInfo.ProductID & 0xF00 )
 							{
 								//Millennium
 								case 768:

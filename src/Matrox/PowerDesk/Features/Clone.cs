@@ -366,7 +366,7 @@ namespace Matrox.PowerDesk.Features
                 /// Holds the pending Method and AllowPrescale edits for one destination. Values are
                 /// staged in mSetAttribs and only reach the driver and user settings on Apply.
                 /// </summary>
-                private class ICloneDestinationAttributesImpl : ICloneDestinationAttributes, IAttributesApplier
+                private class ICloneDestinationAttributesImpl : ICloneDestinationAttributes, IAttributesApplier, IAttributesUpdater
                 {
                     public ICloneDestinationAttributesImpl(ICloneImpl clone, IOutput output)
                     {

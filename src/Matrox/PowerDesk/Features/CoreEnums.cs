@@ -230,6 +230,7 @@ namespace Matrox.PowerDesk.Devices
 		AlphaCursors				= 3,
 		DeviceBitmapCaching			= 4,
 		AlternateFillPolygons		= 5,
+		Portrait					= 6,
 		PivotOrientation			= 6,
 		PivotStyle					= 7,
 		UseGrayPalette				= 8,

@@ -100,7 +100,7 @@ namespace Matrox.PowerDesk.Features {
 					GetFeatureDestinationStack escape = new GetFeatureDestinationStack(mFeature.Adapter.SafeDisplay.Name, mFeature.Sources[0].Index);
 					// The feature is on top only when its handle is first in this output's
 					// destination stack; a missing handle gives -1, so false.
-					return escape.Features.IndexOf( (uint) mFeature.Handle) == 0;
+					return escape.Features.IndexOf( mFeature.Handle) == 0;
 				}
 				set {				
 					// Only raising is supported; there is no operation to lower the feature, so

@@ -463,7 +463,7 @@ namespace Matrox.PowerDesk.Features {
 			
 			IStateApplier IApplicable.StateApplier {
 				get {
-					return mFeature.GetIApplicable ().StateApplier;
+					return mFeature.GetIApplicable (new IAttributesUpdater[0]).StateApplier;
 				}
 			}
 			
@@ -471,7 +471,7 @@ namespace Matrox.PowerDesk.Features {
 				get {
 					ArrayList list = new ArrayList ();
 					
-					foreach (IAttributesApplier applier in mFeature.GetIApplicable ().AttributesAppliers)
+					foreach (IAttributesApplier applier in mFeature.GetIApplicable (new IAttributesUpdater[0]).AttributesAppliers)
 						list.Add (applier);
 					
 					// This instance is appended after the feature's own appliers, so its

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Drawing;
 
-using Matrox.Utilities;
 
 using Matrox.PowerDesk.Devices;
 using Matrox.PowerDesk.Settings;

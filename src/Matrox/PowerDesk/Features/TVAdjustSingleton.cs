@@ -27,7 +27,7 @@ namespace Matrox.PowerDesk.Features
 		}
 		
 		public static MarshalByRefObject CreateTvAdjust (object[] args) {
-			return TVAdjust.FromOutput ((IPowerDeskCompatibleAdapter)args[0], (IOutput)args[1]);
+			return (MarshalByRefObject)TVAdjust.FromOutput ((IPowerDeskCompatibleAdapter)args[0], (IOutput)args[1]);
 		}
 	}
 }

@@ -418,7 +418,7 @@ namespace Matrox.PowerDesk.Features
 					return new IZoomSourceAttributesImpl(zoom, output);
 				}
 
-				private class IZoomSourceAttributesImpl : IZoomSourceAttributes, IAttributesApplier
+				private class IZoomSourceAttributesImpl : IZoomSourceAttributes, IAttributesApplier, IAttributesUpdater
 				{
 					private IZoomImpl mZoom;
 					private IAttachedOutput mOutput;
@@ -706,7 +706,7 @@ namespace Matrox.PowerDesk.Features
 					return new IZoomDestinationAttributesImpl(zoom, output);
 				}
 
-				private class IZoomDestinationAttributesImpl : IZoomDestinationAttributes, IAttributesApplier
+				private class IZoomDestinationAttributesImpl : IZoomDestinationAttributes, IAttributesApplier, IAttributesUpdater
 				{
 					private IZoomImpl mZoom;
 					private IOutput mOutput;

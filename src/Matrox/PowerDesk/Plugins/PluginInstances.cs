@@ -60,7 +60,7 @@ namespace Matrox.PowerDesk.Plugins
                     instances.Add(GetPlugin(t));
                 }
                 catch(Exception e) {
-                    Log.WriteException(e);
+                    DiagnosticLog.LogException(e);
                 }
             }
             return instances.ToArray();

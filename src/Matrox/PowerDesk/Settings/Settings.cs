@@ -33,7 +33,7 @@ namespace Matrox.PowerDesk.Settings
 				}
 				catch (System.Exception e)
 				{
-					Log.WriteException(e);
+					DiagnosticLog.LogException(e);
 					mHash = new Hashtable();
 				}
 				finally
@@ -110,7 +110,7 @@ namespace Matrox.PowerDesk.Settings
 				}
 				catch (System.Exception e)
 				{
-					Log.WriteException(e);
+					DiagnosticLog.LogException(e);
 					mHash = new Hashtable();
 				}
 				finally
@@ -203,12 +203,12 @@ namespace Matrox.PowerDesk.Settings
 					}
 					catch (TypeLoadException e)
 					{
-						Log.WriteException(e);
+						DiagnosticLog.LogException(e);
 						return null;
 					}
 					catch (System.Exception e)
 					{
-						Log.WriteException(e);
+						DiagnosticLog.LogException(e);
 					}
 				}
 				key.Close();
@@ -403,7 +403,7 @@ namespace Matrox.PowerDesk.Settings
 			}
 			catch (System.Exception e)
 			{
-				Log.WriteException(e);
+				DiagnosticLog.LogException(e);
 			}
 		}
 	}
@@ -429,7 +429,7 @@ namespace Matrox.PowerDesk.Settings
 			}
 			catch (System.Exception e)
 			{
-				Log.WriteException(e);
+				DiagnosticLog.LogException(e);
 			}
 			return value;
 		}

@@ -16,7 +16,7 @@ namespace Matrox.PowerDesk.Tasks
 
         bool IStartable.Start()
         {
-            Plugins.HardwareNotifications hwNotify = (Plugins.HardwareNotifications)PluginInstances.GetPlugin(typeof(Plugins.HardwareNotifications));
+            HardwareNotifications hwNotify = (HardwareNotifications)PluginInstances.GetPlugin(typeof(HardwareNotifications));
             hwNotify.CompletionTasksPending += new HardwareNotifications.CompletionTasksPendingHandler(TaskRequest);
             return true;
         }

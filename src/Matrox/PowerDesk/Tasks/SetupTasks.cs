@@ -49,7 +49,7 @@ namespace Matrox.PowerDesk.Tasks
 			}
 			catch (System.Exception e)
 			{
-				Log.WriteException(e);
+				DiagnosticLog.LogException(e);
 			}
 			return true;
 		}

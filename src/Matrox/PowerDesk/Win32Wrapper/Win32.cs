@@ -17,6 +17,22 @@ namespace Matrox.PowerDesk.Win32Wrapper
 		/// </summary>
         public const long ERROR_SUCCESS = 0;
 
+        /// <summary>
+        /// Flat names of the window messages and session-change codes, as the callers use them.
+        /// </summary>
+        public const int WM_DESTROY = Win32Windows.WM.DESTROY;
+        public const int WM_DEVICECHANGE = Win32Windows.WM.DEVICECHANGE;
+        public const int WM_DISPLAYCHANGE = Win32Windows.WM.DISPLAYCHANGE;
+        public const int WM_WTSSESSION_CHANGE = Win32Windows.WM.WTSSESSION_CHANGE;
+        public const int WTS_CONSOLE_CONNECT = Win32System.WTS_NOTIFY_ID.CONSOLE_CONNECT;
+        public const int WTS_CONSOLE_DISCONNECT = Win32System.WTS_NOTIFY_ID.CONSOLE_DISCONNECT;
+        public const int WTS_REMOTE_CONNECT = Win32System.WTS_NOTIFY_ID.REMOTE_CONNECT;
+        public const int WTS_REMOTE_DISCONNECT = Win32System.WTS_NOTIFY_ID.REMOTE_DISCONNECT;
+        public const int WTS_SESSION_LOGON = Win32System.WTS_NOTIFY_ID.SESSION_LOGON;
+        public const int WTS_SESSION_LOGOFF = Win32System.WTS_NOTIFY_ID.SESSION_LOGOFF;
+        public const int WTS_SESSION_LOCK = Win32System.WTS_NOTIFY_ID.SESSION_LOCK;
+        public const int WTS_SESSION_UNLOCK = Win32System.WTS_NOTIFY_ID.SESSION_UNLOCK;
+
 
         /// <summary>
         /// A point structure as defined by Windows.

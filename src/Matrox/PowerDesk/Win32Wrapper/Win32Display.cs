@@ -101,6 +101,20 @@ namespace Matrox.PowerDesk.Win32Wrapper
 			public const int RAWMODE = 0x00000002;
 		}
 
+		/// <summary>
+		/// Flat names of the flags above, as the callers use them.
+		/// </summary>
+		public const int DD_MIRRORING_DRIVER = DISPLAY_DEVICE_FLAGS.MIRRORING_DRIVER;
+		public const int DM_BITSPERPEL = DM_FLAGS.BITSPERPEL;
+		public const int DM_PELSWIDTH = DM_FLAGS.PELSWIDTH;
+		public const int DM_PELSHEIGHT = DM_FLAGS.PELSHEIGHT;
+		public const int DM_DISPLAYFREQUENCY = DM_FLAGS.DISPLAYFREQUENCY;
+		public const int DM_POSITION = DM_FLAGS.POSITION;
+		public const int CDS_NORESET = CDS_FLAGS.NORESET;
+		public const int CDS_RESET = CDS_FLAGS.RESET;
+		public const int CDS_UPDATEREGISTRY = CDS_FLAGS.UPDATEREGISTRY;
+		public const int DISP_CHANGE_SUCCESSFUL = DISP_FLAGS.CHANGE_SUCCESSFUL;
+
         /// <summary>
         /// DISPLAY_DEVICE.cb must hold its marshalled size before the call. With Unicode fields
         /// that is 4 + 64 + 256 + 4 + 256 + 256 = 840 bytes.
@@ -150,6 +164,28 @@ namespace Matrox.PowerDesk.Win32Wrapper
             // registry to every display. Returns a DISP_FLAGS value.
             return ResetAllDisplaySettingsInternal(IntPtr.Zero, IntPtr.Zero, 
                 IntPtr.Zero, 0, 0);
+        }
+
+        /// <summary>
+        /// The monitor that intersects the rectangle most; with flags 0 a null handle when none
+        /// does.
+        /// </summary>
+        [DllImport("User32.dll")]
+        public static extern IntPtr MonitorFromRect(ref Win32.RECT lprc, int dwFlags);
+
+        /// <summary>
+        /// MONITORINFO.cbSize must hold Marshal.SizeOf(typeof(MONITORINFO)) before the call.
+        /// </summary>
+        [DllImport("User32.dll", CharSet=CharSet.Auto)]
+        public static extern bool GetMonitorInfo(IntPtr hMonitor, ref MONITORINFO lpmi);
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct MONITORINFO
+        {
+            public int cbSize;
+            public Win32.RECT rcMonitor;
+            public Win32.RECT rcWork;
+            public int dwFlags;
         }
 
         /// <summary>
