@@ -4,7 +4,8 @@
 MACHINE=$(mktemp -d)
 cp -r "$(dirname "$0")/stubs/Registry" "$MACHINE/registry"
 grep -rl @INSTALLDIR@ "$MACHINE/registry" | xargs -r sed -i "s#@INSTALLDIR@#$1#g"
-mkdir -p "$MACHINE/home"
+mkdir -p "$MACHINE/home/.local/share"
 export MONO_REGISTRY_PATH="$MACHINE/registry"
 export HOME="$MACHINE/home"
-export MONO_TRACE_LISTENER=Console.Out
+# The library writes Windows paths (backslashes); Mono maps them to this file system.
+export MONO_IOMAP=all

@@ -1,0 +1,121 @@
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+using Matrox.PowerDesk.Escapes;
+
+// A plug-in that needs a newer PowerDesk than the library's 8.0: the plug-in scan must leave it out.
+[assembly: Matrox.PowerDesk.Plugins.PowerDeskRequiredVersion("9.0")]
+
+namespace Matrox.PowerDesk.Tests
+{
+	/// <summary>
+	/// Runs PowerDesk.exe's own Main on an STA thread, as the program starts, once for all the
+	/// tests: the channel, the SingletonThread, the services and the message loop.
+	/// </summary>
+	public sealed class HostFixture : IDisposable
+	{
+		public static int HostThreadId;
+		private Thread mHost;
+
+		public HostFixture()
+		{
+			mHost = new Thread(delegate() { HostThreadId = Thread.CurrentThread.ManagedThreadId; Program.Main(new string[0]); });
+			mHost.SetApartmentState(ApartmentState.STA);
+			mHost.IsBackground = true;
+			mHost.Start();
+			// The host answers once Main runs its message loop, after all services have started.
+			for (int attempt = 0; ; attempt++)
+			{
+				Thread.Sleep(100);
+				try
+				{
+					SingletonThread.Invoke(new MethodInvoker(delegate() { }), null);
+					break;
+				}
+				catch (Exception)
+				{
+					if (attempt > 300)
+					{
+						throw;
+					}
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			SingletonThread.Invoke(new MethodInvoker(Application.ExitThread), null);
+			mHost.Join(10000);
+		}
+	}
+
+	[CollectionDefinition("Host")]
+	public class HostCollection : ICollectionFixture<HostFixture>
+	{
+	}
+
+	/// <summary>
+	/// The simulated machine: the state of the Windows and driver stand-ins, and what Windows
+	/// would send to the host's windows.
+	/// </summary>
+	public static class Machine
+	{
+		public const int WM_DISPLAYCHANGE = 0x007E;
+		public const int WM_WTSSESSION_CHANGE = 0x02B1;
+		public const int WTS_SESSION_LOCK = 0x7;
+
+		[DllImport("libwin32stub.so")]
+		private static extern void StubReset();
+
+		[DllImport("libwin32stub.so")]
+		public static extern int StubGetExitWindowsRequest(out int flags, out int granted);
+
+		[DllImport("libwin32stub.so")]
+		public static extern IntPtr StubGetSessionNotificationWindow();
+
+		[DllImport("libwin32stub.so", CharSet = CharSet.Ansi)]
+		public static extern int StubGetLastHtmlHelp(System.Text.StringBuilder file, int fileCap, System.Text.StringBuilder topic, int topicCap);
+
+		/// <summary>
+		/// Both stand-ins back to their start state, and the host told of the display change.
+		/// </summary>
+		public static void Reset()
+		{
+			StubReset();
+			Board.Reset();
+			SendToHost(WM_DISPLAYCHANGE, 0);
+		}
+
+		/// <summary>
+		/// Sends a message to the host's hidden system-events window (the one registered for
+		/// session notifications), on the host's thread, as Windows does.
+		/// </summary>
+		public static void SendToHost(int message, int wParam)
+		{
+			IntPtr window = StubGetSessionNotificationWindow();
+			Type xplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+			Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+			MethodInfo send = xplatUI.GetMethod("SendMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public,
+				null, new Type[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
+			SingletonThread.Invoke(new MethodInvoker(delegate() {
+				send.Invoke(null, new object[] { window, Enum.ToObject(msg, message), new IntPtr(wParam), IntPtr.Zero });
+			}), null);
+		}
+
+		/// <summary>
+		/// Waits until the condition holds, or fails the test after a few seconds.
+		/// </summary>
+		public static void WaitFor(Func<bool> condition, string what)
+		{
+			for (int i = 0; i < 100 && !condition(); i++)
+			{
+				Thread.Sleep(50);
+			}
+			Assert.True(condition(), "timed out waiting for " + what);
+		}
+	}
+}
