@@ -44,6 +44,7 @@ namespace Matrox.PowerDesk.Tests
 					}
 				}
 			}
+			Machine.HostWindow = Machine.StubGetSessionNotificationWindow();
 		}
 
 		public void Dispose()
@@ -68,6 +69,11 @@ namespace Matrox.PowerDesk.Tests
 		public const int WM_WTSSESSION_CHANGE = 0x02B1;
 		public const int WTS_SESSION_LOCK = 0x7;
 
+		/// <summary>
+		/// The host's hidden system-events window, the one it registered for session notifications.
+		/// </summary>
+		public static IntPtr HostWindow;
+
 		[DllImport("libwin32stub.so")]
 		private static extern void StubReset();
 
@@ -91,12 +97,12 @@ namespace Matrox.PowerDesk.Tests
 		}
 
 		/// <summary>
-		/// Sends a message to the host's hidden system-events window (the one registered for
-		/// session notifications), on the host's thread, as Windows does.
+		/// Sends a message to the host's hidden system-events window, on the host's thread, as
+		/// Windows does.
 		/// </summary>
 		public static void SendToHost(int message, int wParam)
 		{
-			IntPtr window = StubGetSessionNotificationWindow();
+			IntPtr window = HostWindow;
 			Type xplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
 			Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
 			MethodInfo send = xplatUI.GetMethod("SendMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public,
