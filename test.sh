@@ -5,4 +5,4 @@ cd "$(dirname "$0")"
 dotnet build tests/PowerDesk.Tests.csproj -c Release -nologo -v q
 OUT="$PWD/tests/bin/Release/net48"
 . ./stubs/machine.sh "$OUT"
-xvfb-run -a -s "-screen 0 2560x1024x24" mono "$OUT/xunit.console.exe" "$OUT/PowerDesk.Tests.dll" -noappdomain -parallel none "$@"
+xvfb-run -a -s "-screen 0 2560x1024x24" mono --debug "$OUT/xunit.console.exe" "$OUT/PowerDesk.Tests.dll" -noappdomain -parallel none "$@"

@@ -113,6 +113,37 @@ namespace Matrox.PowerDesk.Tests
 		}
 
 		/// <summary>
+		/// Answers the next message box the program shows by clicking the named button, as the
+		/// user does; the returned function gives the text it showed.
+		/// </summary>
+		public static Func<string> AnswerMessageBox(string button)
+		{
+			string shown = null;
+			Thread user = new Thread(delegate() {
+				for (int i = 0; i < 200 && shown == null; i++)
+				{
+					Thread.Sleep(50);
+					foreach (Form form in Application.OpenForms)
+					{
+						FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+						if (text == null || !form.Visible)
+							continue;
+						shown = (string)text.GetValue(form);
+						form.Invoke(new MethodInvoker(delegate() {
+							foreach (Control control in form.Controls)
+								if (control is Button && control.Text.Replace("&", "") == button)
+									((Button)control).PerformClick();
+						}));
+						break;
+					}
+				}
+			});
+			user.IsBackground = true;
+			user.Start();
+			return delegate() { user.Join(); return shown; };
+		}
+
+		/// <summary>
 		/// Waits until the condition holds, or fails the test after a few seconds.
 		/// </summary>
 		public static void WaitFor(Func<bool> condition, string what)

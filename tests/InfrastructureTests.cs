@@ -189,7 +189,7 @@ namespace Matrox.PowerDesk.Tests
 			ISettingsEditor editor = UserSettings.GetSettingsEditor();
 			ISettingsEditor shared = UserSharedSettings.GetSettingsEditor();
 			RegistryKey version = Registry.LocalMachine.CreateSubKey(@"Software\Matrox\PowerDesk\Version8");
-			int request = 100 + new Random().Next(1000);
+			int request = 1 + Math.Max((int)editor.GetSetting("FlushProcessedCount", 0), (int)shared.GetSetting("FlushProcessedCount", 0));
 
 			editor.SetSetting("Tests.Flushed", 1);
 			shared.SetSetting("Tests.Flushed", 1);

@@ -328,14 +328,14 @@ namespace Matrox.PowerDesk.Escapes
 
 		public bool Test()
 		{
-			return Check();
+			return Check() && AskForTasks();
 		}
 
 		public bool Apply()
 		{
 			lock (Device.Sync)
 			{
-				if (!Check())
+				if (!Check() || !AskForTasks())
 					return false;
 				foreach (DictionaryEntry entry in mStaged)
 				{
@@ -367,6 +367,33 @@ namespace Matrox.PowerDesk.Escapes
 					return false;
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// What the driver asks for once the staged values are in: a new desktop layout resets
+		/// the display and rebuilds the first output's mode list; a new 10-bit setting needs a
+		/// restart, after which the display is reset.
+		/// </summary>
+		private bool AskForTasks()
+		{
+			ArrayList tasks = new ArrayList();
+			if (Changes(AdapterIds.DisplaySetup))
+			{
+				tasks.Add(Board.CompletionTask((int)CompletionTaskId.ResetDisplay, 0, 0, 0, 0, 0, 0, 0));
+				tasks.Add(Board.CompletionTask((int)CompletionTaskId.RebuildModeList, 0, 0, 0, 0, 0, 0, 0));
+			}
+			if (Changes(AdapterIds.DX10BitsFrameBuffer) || Changes(AdapterIds.Desktop10bits))
+			{
+				tasks.Add(Board.CompletionTask((int)CompletionTaskId.Reboot, 0, 0, 0, 0, 0, 0, 0));
+				tasks.Add(Board.CompletionTask((int)CompletionTaskId.ResetDisplay, 0, 0, 0, 0, 0, 0, 0));
+			}
+			mTasks = (gcDrvCompletionTask[])tasks.ToArray(typeof(gcDrvCompletionTask));
+			return true;
+		}
+
+		private bool Changes(int id)
+		{
+			return mStaged.ContainsKey(id) && !mStaged[id].Equals(Device.AdapterValues[id]);
 		}
 	}
 }

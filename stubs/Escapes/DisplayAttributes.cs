@@ -115,7 +115,7 @@ namespace Matrox.PowerDesk.Escapes
 
 		public bool Test()
 		{
-			return Check();
+			return Check() && AskForTasks();
 		}
 
 		public bool Apply()
@@ -123,7 +123,7 @@ namespace Matrox.PowerDesk.Escapes
 			DisplayState display = Device.Display(mDisplay);
 			lock (Device.Sync)
 			{
-				if (!Check())
+				if (!Check() || !AskForTasks())
 					return false;
 				foreach (DictionaryEntry entry in mStaged)
 					display.Attributes[entry.Key] = entry.Value;
@@ -149,6 +149,21 @@ namespace Matrox.PowerDesk.Escapes
 				if (Array.IndexOf(DisplayIds.Adjustable, id) == -1)
 					return false;
 			}
+			return true;
+		}
+
+		/// <summary>
+		/// A new cursor size, colour or alpha asks Windows to reset the cursor shape.
+		/// </summary>
+		private bool AskForTasks()
+		{
+			DisplayState display = Device.Display(mDisplay);
+			bool cursor = false;
+			foreach (int id in new int[] { DisplayIds.LargeCursors, DisplayIds.ColorCursors, DisplayIds.AlphaCursors })
+				cursor |= mStaged.ContainsKey(id) && !mStaged[id].Equals(display.Attributes[id]);
+			mTasks = cursor
+				? new gcDrvCompletionTask[] { Board.CompletionTask((int)CompletionTaskId.ResetCursorShape, 0, 0, 0, 0, 0, 0, 0) }
+				: new gcDrvCompletionTask[0];
 			return true;
 		}
 	}
