@@ -482,7 +482,8 @@ namespace Matrox.PowerDesk.Devices
                 // x=2304, the new origin is (2304, top of the second).
                 if (registryCoordsValid == false)
                 {
-                    // default: attach on the right-most corner
+                    // default: attach on the right-most corner, not at the rejected registry position
+                    position = new Point(0, 0);
                     foreach (IAttachedDisplay idsp in AttachedDisplay.All)
                     {
                         if (idsp.Area.Right > position.X)

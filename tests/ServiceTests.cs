@@ -1,0 +1,146 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+using Matrox.PowerDesk.Devices;
+using Matrox.PowerDesk.DriverNotify;
+using Matrox.PowerDesk.Escapes;
+using Matrox.PowerDesk.Plugins;
+using Matrox.PowerDesk.Settings;
+using Matrox.PowerDesk.Win32Wrapper;
+
+namespace Matrox.PowerDesk.Tests
+{
+	[Collection("Host")]
+	public class ServiceTests
+	{
+		private static HardwareNotifications Service
+		{
+			get { return (HardwareNotifications)PluginInstances.GetPlugin(typeof(HardwareNotifications)); }
+		}
+
+		private static Point Cursor()
+		{
+			Win32.POINTL cursor;
+			Win32Windows.GetCursorPos(out cursor);
+			return new Point(cursor.x, cursor.y);
+		}
+
+		[Fact]
+		public void DriverEventsOfEachDisplayReachTheListeners()
+		{
+			Machine.Reset();
+			PanningEventArgs panned = null;
+			int capabilityChanges = 0;
+			HardwareNotifications.PanningEventHandler onPanning = delegate(object sender, PanningEventArgs e) { panned = e; };
+			HardwareNotifications.HardwareCapabilitiesChangedEventHandler onCapabilities = delegate() { capabilityChanges++; };
+			Service.Panning += onPanning;
+			Service.HardwareCapabilitiesChanged += onCapabilities;
+			try
+			{
+				Board.QueuePanning(@"\\.\DISPLAY2", new Rectangle(1400, 100, 640, 480));
+				Machine.WaitFor(() => panned != null, "panning");
+				Assert.Equal(new Rectangle(1400, 100, 640, 480), panned.VisibleArea);
+				Assert.Equal(@"\\.\DISPLAY2", panned.AttDisplay.Name);
+
+				// A display attached later gets its watcher on the display change.
+				Display.FromName(@"\\.\DISPLAY3").AttachedToDesktop = true;
+				Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
+				Assert.Equal(3, Service.DisplaysNotification.Length);
+				Board.QueueHardwareCapabilitiesChanged(@"\\.\DISPLAY3");
+				Machine.WaitFor(() => capabilityChanges == 1, "capabilities changed");
+			}
+			finally
+			{
+				Service.Panning -= onPanning;
+				Service.HardwareCapabilitiesChanged -= onCapabilities;
+				Machine.Reset();
+			}
+		}
+
+		[Fact]
+		public void TasksTheDriverAsksForAreExecuted()
+		{
+			Machine.Reset();
+			int flags, granted;
+			int reboots = Machine.StubGetExitWindowsRequest(out flags, out granted);
+
+			Board.QueueCompletionTask(@"\\.\DISPLAY2", Board.CompletionTask(6, 1, 0, 0, 0, 0, 30, 40));
+			Machine.WaitFor(() => Cursor() == new Point(1310, 40), "the cursor placed on DISPLAY2");
+			Board.QueueCompletionTask(@"\\.\DISPLAY2", Board.CompletionTask(2, 1, 800, 600, 16, 60, 0, 0));
+			IAttachedDisplay second = AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY2"));
+			Machine.WaitFor(() => second.Mode.Size == new Size(800, 600), "the mode change");
+			Assert.Equal(16, second.Mode.PixelDepth);
+			Board.QueueCompletionTask(@"\\.\DISPLAY1", Board.CompletionTask(5, 0, 0, 0, 0, 0, 0, 0));
+			Machine.WaitFor(() => Machine.StubGetExitWindowsRequest(out flags, out granted) == reboots + 1, "the restart request");
+			Machine.Reset();
+		}
+
+		[Fact]
+		public void PanLockKeepsTheCursorInTheVisibleArea()
+		{
+			Machine.Reset();
+			Board.QueuePanning(@"\\.\DISPLAY1", new Rectangle(100, 100, 640, 480));
+			SingletonThread.Invoke(new MethodInvoker(delegate() { System.Windows.Forms.Cursor.Position = new Point(1000, 900); }), null);
+
+			Board.QueueCompletionTask(@"\\.\DISPLAY1", Board.CompletionTask(7, 0, 0, 0, 0, 0, 0, 0));
+			Machine.WaitFor(() => System.Windows.Forms.Cursor.Position == new Point(740, 580), "the cursor clamped");
+			Machine.Reset();
+		}
+
+		[Fact]
+		public void WindowsOfTheTrackedProcessAreSentRelativeToTheirDisplay()
+		{
+			Machine.Reset();
+			Board.RequestWindowTracking(@"\\.\DISPLAY1", Process.GetCurrentProcess().Id);
+			Machine.WaitFor(() => Board.WindowTrackingEnabled(@"\\.\DISPLAY1"), "window tracking on");
+
+			gcWindowData[] windows = Board.WindowList(@"\\.\DISPLAY1");
+			Assert.Equal(Process.GetCurrentProcess().ProcessName, Board.WindowListProcess(@"\\.\DISPLAY1"));
+			// The application window with its child, and the tool window mapped onto DISPLAY2;
+			// buttons, tooltips, empty windows and other processes' windows are left out.
+			Assert.Contains(windows, w => w.pRectWindow.left == 100 && w.pRectWindow.top == 100 && w.pRectWindow.right == 900);
+			Assert.Contains(windows, w => w.pRectWindow.left == 110 && w.pRectWindow.top == 140);
+			Assert.Contains(windows, w => w.pRectWindow.left == 120 && w.pRectWindow.top == 200 && w.pRectWindow.right == 620);
+			Assert.Equal(3, windows.Length);
+
+			Board.RequestWindowTracking(@"\\.\DISPLAY1", 0);
+			Machine.WaitFor(() => !Board.WindowTrackingEnabled(@"\\.\DISPLAY1"), "window tracking off");
+		}
+
+		[Fact]
+		public void SetupTasksActOnceOnTheInstallerRequest()
+		{
+			Machine.Reset();
+			IStartable setup = (IStartable)PluginInstances.GetPlugin(typeof(Tasks.SetupTasks));
+			RegistryKey request = Registry.LocalMachine.CreateSubKey(MatroxKeys.SetupTasks);
+			int count = 1 + (int)UserSharedSettings.GetSettingsEditor().GetSetting("SetupTasksProcessedCount", 0);
+			request.SetValue("RequestCount", count);
+			request.SetValue("AttachSecondaryDisplays", (1024 << 16) | 768);
+			request.SetValue("EnableMerge", 1);
+			try
+			{
+				Assert.True(setup.Initialize());
+				Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
+				Assert.Equal(new Rectangle(2304, 0, 1024, 768), AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY3")).Area);
+				Assert.Equal(new Size(1024, 768), AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY2")).Mode.Size);
+				Assert.Equal(DesktopMode.Merge2, PowerDeskCompatibleAdapterSettings.FromAdapter(PowerDeskCompatibleAdapter.All[0]).DesktopMode);
+				Assert.Equal(count, UserSharedSettings.GetSettingsEditor().GetSetting("SetupTasksProcessedCount"));
+
+				// Processed already: a second start leaves the machine alone.
+				Machine.Reset();
+				Assert.True(setup.Initialize());
+				Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
+				Assert.False(Display.FromName(@"\\.\DISPLAY3").AttachedToDesktop);
+			}
+			finally
+			{
+				Registry.LocalMachine.DeleteSubKeyTree(MatroxKeys.SetupTasks);
+				Machine.Reset();
+			}
+		}
+	}
+}
