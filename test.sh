@@ -1,8 +1,9 @@
 #!/bin/sh
-# Builds the library, the host, the stand-ins and the tests, then runs the tests under Xvfb.
+# Builds the library, the stand-ins, the host, the example and the tests, then runs the tests
+# under Xvfb.
 set -e
 cd "$(dirname "$0")"
-dotnet build tests/PowerDesk.Tests.csproj -c Release -nologo -v q
+dotnet build PowerDesk.slnx -c Release -nologo -v q
 OUT="$PWD/tests/bin/Release/net48"
 . ./stubs/machine.sh "$OUT"
 xvfb-run -a -s "-screen 0 2560x1024x24" mono --debug "$OUT/xunit.console.exe" "$OUT/PowerDesk.Tests.dll" -noappdomain -parallel none "$@"
