@@ -115,6 +115,10 @@ namespace Matrox.PowerDesk.Tests
 			Assert.Equal(new int[] { 30, 96, 50, 85 }, new int[] { mode.iMinHoriFreq, mode.iMaxHoriFreq, mode.iMinVertiFreq, mode.iMaxVertiFreq });
 			Assert.NotEmpty(Board.MonitorRanges(@"\\.\DISPLAY2"));
 			Assert.Throws<InvalidOperationException>(delegate() { tv.SetMonitorRange(); });
+
+			int applies = Board.ConfigurationApplies(@"\\.\DISPLAY1");
+			crt.ForceConfigurationApply();
+			Assert.Equal(applies + 1, Board.ConfigurationApplies(@"\\.\DISPLAY1"));
 		}
 
 		[Fact]
