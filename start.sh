@@ -4,7 +4,7 @@ set -e
 cd "$(dirname "$0")"
 dotnet build host/PowerDesk.csproj -c Release -nologo -v q
 OUT="$PWD/host/bin/Release/net48"
-. ./stubs/machine.sh "$OUT"
+. ./stubs/machine.sh
 # Trace lines (each step of the start) go to the console.
 export MONO_TRACE_LISTENER=Console.Out
 exec xvfb-run -a -s "-screen 0 2560x1024x24" mono "$OUT/PowerDesk.exe" "$@"

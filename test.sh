@@ -5,5 +5,5 @@ set -e
 cd "$(dirname "$0")"
 dotnet build PowerDesk.slnx -c Release -nologo -v q
 OUT="$PWD/tests/bin/Release/net48"
-. ./stubs/machine.sh "$OUT"
+. ./stubs/machine.sh
 xvfb-run -a -s "-screen 0 2560x1024x24" mono --debug "$OUT/xunit.console.exe" "$OUT/PowerDesk.Tests.dll" -noappdomain -parallel none "$@"

@@ -82,7 +82,7 @@ namespace Matrox.PowerDesk.Tests
 				Assert.Equal(mode, DesktopModeConverter.FromDisplaySetup(DesktopModeConverter.FromDesktopMode(mode)));
 			}
 			IPowerDeskCompatibleAdapterSettings settings = PowerDeskCompatibleAdapterSettings.FromAdapter(Board0);
-			Assert.Equal(DesktopMode.MultiDisplay, settings.DesktopMode);
+			Assert.Equal(DesktopMode.MultiDisplayFeatureOnThird, settings.DesktopMode);
 
 			settings.DesktopMode = DesktopMode.Merge2;
 			Assert.True(Applier.Apply(settings));

@@ -164,8 +164,9 @@ namespace Matrox.PowerDesk.Escapes
 			Hashtable values = new Hashtable();
 			values[BusMastering] = 1;
 			values[AGPSpeed] = 4;
-			// Two desktops, as \\.\DISPLAY1 and \\.\DISPLAY2 are both attached at power-on.
-			values[DisplaySetup] = Escapes.DisplaySetup.Make(2, 0, 1);
+			// Two desktops, as \\.\DISPLAY1 and \\.\DISPLAY2 are both attached at power-on, and the
+			// TV output kept for features.
+			values[DisplaySetup] = Escapes.DisplaySetup.Make(2, 4, 1);
 			values[Registration] = true;
 			values[DX10BitsFrameBuffer] = 2;
 			values[DXFullScreenAntiAliasing] = 80;

@@ -126,16 +126,6 @@ namespace Matrox.PowerDesk.Escapes
 			return !IsDualHead(type) || setup.fOutputsReservedForFeatures != 0;
 		}
 
-		public static bool IsSupported(int type)
-		{
-			foreach (DisplaySetup setup in DisplaySetup.Supported())
-			{
-				if (IsSupported(type, setup))
-					return true;
-			}
-			return false;
-		}
-
 		public static int SupportedMask(int type, bool source)
 		{
 			return IsType(type) ? sMasks[type][source ? 0 : 2] : 0;
@@ -311,6 +301,10 @@ namespace Matrox.PowerDesk.Escapes
 		}
 	}
 
+	/// <summary>
+	/// Whether the board offers a feature in its current display setup, or in the given one:
+	/// the dual-head features need an output kept for features.
+	/// </summary>
 	public class GetFeatureSupport
 	{
 		private bool mSupported;
@@ -318,7 +312,10 @@ namespace Matrox.PowerDesk.Escapes
 		public GetFeatureSupport(string displayName, int featureType)
 		{
 			Device.Require(displayName);
-			mSupported = FeatureTypes.IsSupported(featureType);
+			lock (Device.Sync)
+			{
+				mSupported = FeatureTypes.IsSupported(featureType, (DisplaySetup)Device.AdapterValues[AdapterIds.DisplaySetup]);
+			}
 		}
 
 		public GetFeatureSupport(string displayName, int featureType, DisplaySetup setup)

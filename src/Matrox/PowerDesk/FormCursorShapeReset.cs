@@ -91,11 +91,8 @@ namespace Matrox.PowerDesk
 		private void FormCursorShapeReset_Paint(object sender, PaintEventArgs e)
 		{
 			// Set the cursor position inside the FormCursorShapeReset window
-			Rectangle deskRect = this.DesktopBounds;
-			IAttachedDisplay primaryDisplay = AttachedDisplay.PrimaryDisplay;
-			// DesktopBounds is relative to the primary work area, so adding the same offset gives
-			// the screen coordinates that SetCursorPos takes.
-			deskRect.Offset(primaryDisplay.WorkArea.Left - primaryDisplay.Area.Left, primaryDisplay.WorkArea.Top - primaryDisplay.Area.Top);
+			// Bounds is in the screen coordinates SetCursorPos takes (Mono's DesktopBounds is not work-area relative).
+			Rectangle deskRect = this.Bounds;
 
 			Matrox.PowerDesk.Win32Wrapper.Win32.POINTL oldPosition;
 			Matrox.PowerDesk.Win32Wrapper.Win32Windows.GetCursorPos(out oldPosition);

@@ -45,7 +45,7 @@ namespace Matrox.PowerDesk
 			{
 				Hashtable instanceTable = (Hashtable)mHandlers[type];
                 // Try and remove the handler
-                if (instanceTable != null && instanceTable.ContainsValue(handler))
+                if (instanceTable != null && instanceTable.ContainsKey(instance))
 				    instanceTable[instance] = Delegate.Remove( (Delegate)instanceTable[instance], handler );
 			}
 

@@ -728,19 +728,12 @@ namespace Matrox.PowerDesk.Features
 						OutputCombination.FromOutputs(srcs), 
                         OutputCombination.FromOutputs(dsts));
 
-					// The result of Test is discarded and success stays false. Because of this,
-					// the commit below never runs and this method always reports failure.
-					ufo.Test();
+					// Test only checks the pending outputs; they are committed by Apply.
+					success = ufo.Test();
 					tasks = CompletionTask.FromDriverData(
 						mFeature.mAdapter.SafeDisplay,
 						(Escapes.gcDrvCompletionTask[])ufo.CompletionTasks.ToArray(
 						typeof(Escapes.gcDrvCompletionTask)));
-
-					if (success)
-					{
-						mFeature.mSources = srcs;
-						mFeature.mDestinations = dsts;
-					}
 
 					return success;
 				}
@@ -766,16 +759,14 @@ namespace Matrox.PowerDesk.Features
 						OutputCombination.FromOutputs(srcs), 
                         OutputCombination.FromOutputs(dsts));
 
-					// The result of Apply is discarded, so success stays false. The pending
-					// outputs are never committed and remain set until Reset.
-					ufo.Apply();
+					success = ufo.Apply();
 					tasks = CompletionTask.FromDriverData(
 						mFeature.mAdapter.SafeDisplay,
 						(Escapes.gcDrvCompletionTask[])ufo.CompletionTasks.ToArray(
 						typeof(Escapes.gcDrvCompletionTask)));
 
-					// The flag is cleared before the result is known, so the same pending outputs
-					// are not reapplied automatically.
+					// The flag is cleared whatever the result, so the same pending outputs are not
+					// reapplied automatically.
 					mFeature.mDirtyAttributes = false;
 
 					if (success)

@@ -109,9 +109,8 @@ namespace Matrox.PowerDesk.Features {
 				outputs.AddRange (GetAllSupportedOutputs (adapter));
 			}
 			
-			// Every element must be an IAttachedOutput or ToArray throws InvalidCastException,
-			// although the per-adapter overload returns plain IOutput.
-			return (IAttachedOutput[]) outputs.ToArray (typeof (IAttachedOutput));
+			// The elements are the plain IOutput items of the per-adapter overload.
+			return (IOutput[]) outputs.ToArray (typeof (IOutput));
 		}
 		
 		/// <summary>

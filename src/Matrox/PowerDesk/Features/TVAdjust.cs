@@ -63,10 +63,8 @@ namespace Matrox.PowerDesk.Features {
 			foreach (IPowerDeskCompatibleAdapter cardInfo in PowerDeskCompatibleAdapter.All) {
 				output.AddRange(GetAllSupportedOutputs(cardInfo));
 			}
-			// The list holds IOutput items from the per-adapter overload, so converting to
-			// IAttachedOutput[] succeeds only if every one of them is also an IAttachedOutput;
-			// otherwise ToArray throws InvalidCastException.
-			return (IAttachedOutput[]) output.ToArray(typeof(IAttachedOutput));
+			// The list holds the IOutput items of the per-adapter overload.
+			return (IOutput[]) output.ToArray(typeof(IOutput));
 		}
 
 		/// <summary>

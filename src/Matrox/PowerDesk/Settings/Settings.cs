@@ -333,7 +333,7 @@ namespace Matrox.PowerDesk.Settings
 				return;
 			}
 
-			RegistryKey			key = mBaseKey.OpenSubKey(mSubKeyPath, true);
+			RegistryKey			key = mBaseKey.CreateSubKey(mSubKeyPath);
 
 			if (key != null)
 			{
