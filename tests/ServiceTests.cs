@@ -119,12 +119,15 @@ namespace Matrox.PowerDesk.Tests
 			RegistryKey request = Registry.LocalMachine.CreateSubKey(MatroxKeys.SetupTasks);
 			int count = 1 + (int)UserSharedSettings.GetSettingsEditor().GetSetting("SetupTasksProcessedCount", 0);
 			request.SetValue("RequestCount", count);
+			request.SetValue("AttachPrimaryDisplays", (1152 << 16) | 900);
 			request.SetValue("AttachSecondaryDisplays", (1024 << 16) | 768);
 			request.SetValue("EnableMerge", 1);
 			try
 			{
 				Assert.True(setup.Initialize());
 				Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
+				// The nearest modes: 1152x864 on the first display, 1024x768 beside it on the others.
+				Assert.Equal(new Size(1152, 864), AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY1")).Mode.Size);
 				Assert.Equal(new Rectangle(2304, 0, 1024, 768), AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY3")).Area);
 				Assert.Equal(new Size(1024, 768), AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY2")).Mode.Size);
 				Assert.Equal(DesktopMode.Merge2, PowerDeskCompatibleAdapterSettings.FromAdapter(PowerDeskCompatibleAdapter.All[0]).DesktopMode);
