@@ -329,15 +329,19 @@ namespace Matrox.PowerDesk.Escapes
 
 		public bool Test()
 		{
-			return Check() && AskForTasks();
+			if (!Check())
+				return false;
+			AskForTasks();
+			return true;
 		}
 
 		public bool Apply()
 		{
 			lock (Device.Sync)
 			{
-				if (!Check() || !AskForTasks())
+				if (!Check())
 					return false;
+				AskForTasks();
 				foreach (DictionaryEntry entry in mStaged)
 				{
 					object value = entry.Value;
@@ -375,7 +379,7 @@ namespace Matrox.PowerDesk.Escapes
 		/// the display and rebuilds the first output's mode list; a new 10-bit setting needs a
 		/// restart, after which the display is reset.
 		/// </summary>
-		private bool AskForTasks()
+		private void AskForTasks()
 		{
 			ArrayList tasks = new ArrayList();
 			if (Changes(AdapterIds.DisplaySetup))
@@ -389,7 +393,6 @@ namespace Matrox.PowerDesk.Escapes
 				tasks.Add(Board.CompletionTask((int)CompletionTaskId.ResetDisplay, 0, 0, 0, 0, 0, 0, 0));
 			}
 			mTasks = (gcDrvCompletionTask[])tasks.ToArray(typeof(gcDrvCompletionTask));
-			return true;
 		}
 
 		private bool Changes(int id)

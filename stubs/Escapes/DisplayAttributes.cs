@@ -115,7 +115,10 @@ namespace Matrox.PowerDesk.Escapes
 
 		public bool Test()
 		{
-			return Check() && AskForTasks();
+			if (!Check())
+				return false;
+			AskForTasks();
+			return true;
 		}
 
 		public bool Apply()
@@ -123,8 +126,9 @@ namespace Matrox.PowerDesk.Escapes
 			DisplayState display = Device.Display(mDisplay);
 			lock (Device.Sync)
 			{
-				if (!Check() || !AskForTasks())
+				if (!Check())
 					return false;
+				AskForTasks();
 				foreach (DictionaryEntry entry in mStaged)
 					display.Attributes[entry.Key] = entry.Value;
 				return true;
@@ -155,7 +159,7 @@ namespace Matrox.PowerDesk.Escapes
 		/// <summary>
 		/// A new cursor size, colour or alpha asks Windows to reset the cursor shape.
 		/// </summary>
-		private bool AskForTasks()
+		private void AskForTasks()
 		{
 			DisplayState display = Device.Display(mDisplay);
 			bool cursor = false;
@@ -164,7 +168,6 @@ namespace Matrox.PowerDesk.Escapes
 			mTasks = cursor
 				? new gcDrvCompletionTask[] { Board.CompletionTask((int)CompletionTaskId.ResetCursorShape, 0, 0, 0, 0, 0, 0, 0) }
 				: new gcDrvCompletionTask[0];
-			return true;
 		}
 	}
 }
