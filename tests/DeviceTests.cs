@@ -225,7 +225,6 @@ namespace Matrox.PowerDesk.Tests
 			IDisplay tv = Display.FromName(@"\\.\DISPLAY3");
 
 			tv.AttachedToDesktop = true;
-			Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
 			Assert.True(tv.AttachedToDesktop);
 			IAttachedDisplay attached = Array.Find(AttachedDisplay.All, d => d.Name == @"\\.\DISPLAY3");
 			// No registry mode: the first listed mode of at least 800x600, right of DISPLAY2.
@@ -233,14 +232,12 @@ namespace Matrox.PowerDesk.Tests
 			Assert.Equal(3, PowerDeskCompatibleDisplay.All.Length);
 
 			tv.AttachedToDesktop = false;
-			Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
 			Assert.False(tv.AttachedToDesktop);
 			Assert.Equal(2, AttachedDisplay.All.Length);
 
 			// With an explicit mode and place; an empty size is refused.
 			Assert.False(tv.AttachToDesktop(new ModeChange(Size.Empty)));
 			Assert.True(tv.AttachToDesktop(new ModeChange(new Size(1024, 768), 32), new Point(0, 1024)));
-			Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
 			Assert.Equal(new Rectangle(0, 1024, 1024, 768), AttachedDisplay.FromDisplay(tv).Area);
 			Machine.Reset();
 		}

@@ -6,6 +6,7 @@ using Microsoft.Win32;
 using Xunit;
 
 using Matrox.PowerDesk.Devices;
+using Matrox.PowerDesk.Escapes;
 using Matrox.PowerDesk.Features;
 using Matrox.PowerDesk.Settings;
 
@@ -262,6 +263,9 @@ namespace Matrox.PowerDesk.Tests
 				Assert.True(Applier.Apply(dvd));
 				Assert.True(dvd.Active);
 				Assert.True(dvd.DestinationAttributes.OnTop);
+				Assert.False(dvd.DestinationAttributes.VideoRunning);
+				Board.SetVideoRunning(dvd.Destination.Index, true);
+				Assert.True(dvd.DestinationAttributes.VideoRunning);
 				changes.WaitFromDriver(FeatureChanges.State | FeatureChanges.Attributes);
 				IFeature feature = Feature.GetAllInstances(FeatureType.DVDMax, Adapter)[0];
 				Assert.Equal(DVDMaxAspectRatio.Aspect16x9,

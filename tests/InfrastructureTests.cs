@@ -153,6 +153,13 @@ namespace Matrox.PowerDesk.Tests
 			Assert.Equal("AOC1234", plain.Model);
 			Assert.Equal("12345", plain.SerialNumber);
 
+			// A timing block whose third and fourth bytes are 00 FF (a 1280-wide mode) is no
+			// serial descriptor; the bytes added sum to 0x100, so the checksum holds.
+			byte[] timingFirst = Edid(true);
+			timingFirst[0x36] = 0x01;
+			timingFirst[0x39] = 0xFF;
+			Assert.Equal("AB1234567", new EDIDParser(timingFirst).SerialNumber);
+
 			byte[] corrupt = Edid(true);
 			corrupt[20] ^= 0xFF;
 			Assert.False(new EDIDParser(corrupt).DataValid);

@@ -34,28 +34,41 @@ namespace Matrox.PowerDesk.Tests
 		{
 			Machine.Reset();
 			PanningEventArgs panned = null;
-			int capabilityChanges = 0;
-			HardwareNotifications.PanningEventHandler onPanning = delegate(object sender, PanningEventArgs e) { panned = e; };
+			int pans = 0, otherPans = 0, capabilityChanges = 0;
+			HardwareNotifications.PanningEventHandler onPanning = delegate(object sender, PanningEventArgs e) { panned = e; pans++; };
+			HardwareNotifications.PanningEventHandler onOtherPanning = delegate(object sender, PanningEventArgs e) { otherPans++; };
 			HardwareNotifications.HardwareCapabilitiesChangedEventHandler onCapabilities = delegate() { capabilityChanges++; };
 			Service.Panning += onPanning;
+			Service.Panning += onOtherPanning;
 			Service.HardwareCapabilitiesChanged += onCapabilities;
 			try
 			{
+				// A display's events are relayed in order, so the capability change comes last.
 				Board.QueuePanning(@"\\.\DISPLAY2", new Rectangle(1400, 100, 640, 480));
-				Machine.WaitFor(() => panned != null, "panning");
+				Board.QueueHardwareCapabilitiesChanged(@"\\.\DISPLAY2");
+				Machine.WaitFor(() => capabilityChanges == 1, "panning");
 				Assert.Equal(new Rectangle(1400, 100, 640, 480), panned.VisibleArea);
 				Assert.Equal(@"\\.\DISPLAY2", panned.AttDisplay.Name);
+				Assert.Equal(1, pans);
+				Assert.Equal(1, otherPans);
+
+				Service.Panning -= onOtherPanning;
+				Board.QueuePanning(@"\\.\DISPLAY2", new Rectangle(1300, 50, 640, 480));
+				Board.QueueHardwareCapabilitiesChanged(@"\\.\DISPLAY2");
+				Machine.WaitFor(() => capabilityChanges == 2, "panning again");
+				Assert.Equal(2, pans);
+				Assert.Equal(1, otherPans);
 
 				// A display attached later gets its watcher on the display change.
 				Display.FromName(@"\\.\DISPLAY3").AttachedToDesktop = true;
-				Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
 				Assert.Equal(3, Service.DisplaysNotification.Length);
 				Board.QueueHardwareCapabilitiesChanged(@"\\.\DISPLAY3");
-				Machine.WaitFor(() => capabilityChanges == 1, "capabilities changed");
+				Machine.WaitFor(() => capabilityChanges == 3, "capabilities changed");
 			}
 			finally
 			{
 				Service.Panning -= onPanning;
+				Service.Panning -= onOtherPanning;
 				Service.HardwareCapabilitiesChanged -= onCapabilities;
 				Machine.Reset();
 			}
@@ -87,7 +100,7 @@ namespace Matrox.PowerDesk.Tests
 			SingletonThread.Invoke(new MethodInvoker(delegate() { System.Windows.Forms.Cursor.Position = new Point(1000, 900); }), null);
 
 			Board.QueueCompletionTask(@"\\.\DISPLAY1", Board.CompletionTask(7, 0, 0, 0, 0, 0, 0, 0));
-			Machine.WaitFor(() => System.Windows.Forms.Cursor.Position == new Point(740, 580), "the cursor clamped");
+			Machine.WaitFor(() => System.Windows.Forms.Cursor.Position == new Point(739, 579), "the cursor clamped to the last pixel");
 			Machine.Reset();
 		}
 
@@ -125,7 +138,6 @@ namespace Matrox.PowerDesk.Tests
 			try
 			{
 				Assert.True(setup.Initialize());
-				Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
 				// The nearest modes: 1152x864 on the first display, 1024x768 beside it on the others.
 				Assert.Equal(new Size(1152, 864), AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY1")).Mode.Size);
 				Assert.Equal(new Rectangle(2304, 0, 1024, 768), AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY3")).Area);
@@ -136,7 +148,6 @@ namespace Matrox.PowerDesk.Tests
 				// Processed already: a second start leaves the machine alone.
 				Machine.Reset();
 				Assert.True(setup.Initialize());
-				Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
 				Assert.False(Display.FromName(@"\\.\DISPLAY3").AttachedToDesktop);
 			}
 			finally

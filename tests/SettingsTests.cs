@@ -283,7 +283,6 @@ namespace Matrox.PowerDesk.Tests
 
 			// The siblings of the display are attached to the desktop.
 			Assert.True(CompletionTask.FromDriverData(PowerDeskCompatibleDisplay.All[0], Board.CompletionTask(8, 0, 0, 0, 0, 0, 0, 0)).Execute());
-			Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
 			Assert.True(Display.FromName(@"\\.\DISPLAY3").AttachedToDesktop);
 			Machine.Reset();
 		}

@@ -57,6 +57,14 @@ namespace Matrox.PowerDesk.Escapes
 		}
 
 		/// <summary>
+		/// Starts or stops video playing on an output.
+		/// </summary>
+		public static void SetVideoRunning(int outputIndex, bool running)
+		{
+			Device.SetVideoRunning(outputIndex, running);
+		}
+
+		/// <summary>
 		/// Raises HardwareCapabilitiesChanged for a display.
 		/// </summary>
 		public static void QueueHardwareCapabilitiesChanged(string displayName)

@@ -178,6 +178,7 @@ namespace Matrox.PowerDesk.Escapes
 		private static Hashtable sAdapterValues;
 		private static int[] sTVStandards;
 		private static Rectangle[] sVisibleAreas;
+		private static bool[] sVideoRunning;
 		private static Hashtable sDisplays;
 		private static Hashtable sFeatures;
 		private static ArrayList sFeatureOrder;
@@ -202,6 +203,7 @@ namespace Matrox.PowerDesk.Escapes
 				// The TV output starts with the standard that the BIOS reports.
 				sTVStandards[2] = (BiosFeatures & 0x1C) == 0x04 ? TVStandards.NTSC : TVStandards.PAL;
 				sVisibleAreas = new Rectangle[OutputCount];
+				sVideoRunning = new bool[OutputCount];
 				sDisplays = new Hashtable();
 				foreach (string name in DisplayNames)
 					sDisplays[name] = new DisplayState();
@@ -257,16 +259,25 @@ namespace Matrox.PowerDesk.Escapes
 			}
 		}
 
+		internal static void SetVideoRunning(int output, bool running)
+		{
+			CheckOutput(output);
+			lock (Sync)
+			{
+				sVideoRunning[output] = running;
+			}
+		}
+
 		/// <summary>
 		/// Bit 2 while an enabled feature other than the desktop shows on the output; bit 4
-		/// (video running) stays clear, as no video is played on the simulated board.
+		/// while video plays on it.
 		/// </summary>
 		internal static int OutputProperties(int output)
 		{
 			CheckOutput(output);
 			lock (Sync)
 			{
-				int properties = 0;
+				int properties = sVideoRunning[output] ? 4 : 0;
 				foreach (FeatureInstance feature in sFeatures.Values)
 				{
 					if (feature.Enabled && feature.Type != FeatureTypes.Desktop && (feature.Destinations & (1 << output)) != 0)

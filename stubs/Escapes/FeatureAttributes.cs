@@ -190,7 +190,7 @@ namespace Matrox.PowerDesk.Escapes
 	}
 
 	/// <summary>
-	/// VideoRunning follows the output's video-running property (never set on this board).
+	/// VideoRunning follows the output's video-running property (Board.SetVideoRunning).
 	/// </summary>
 	public class GetDVDMaxDestinationAttributes
 	{

@@ -19,18 +19,20 @@
  *   - mode lists per monitor, a longer raw list (EDS_RAWMODE), current and registry modes;
  *   - a taskbar strip 30 pixels high along the top of the primary display (work area);
  *   - a small table of windows owned by the calling process, and a taskbar owned by another;
- *   - a process token whose shutdown privilege can be enabled; ExitWindowsEx only records.
+ *   - a process token whose shutdown privilege can be enabled; ExitWindowsEx only records;
+ *   - WM_DISPLAYCHANGE sent to the session-notification window once a display change is applied.
  *
  * Marshalling under Mono: CharSet.Auto is ANSI (char*, 1-byte ByValTStr), CharSet.Unicode is
  * UTF-16 (uint16_t here; wchar_t is 4 bytes on Linux). A C# bool is a 4-byte BOOL. Handles are
  * pointer-sized (intptr_t). Mono reads "last error" from errno after a SetLastError import, so
  * those functions put the Windows error code in errno.
  *
- * Test-only exports, prefixed Stub: StubReset, StubGetExitWindowsRequest,
- * StubGetSessionNotificationWindow, StubGetLastHtmlHelp.
+ * Test-only exports, prefixed Stub: StubReset (which keeps the registered window),
+ * StubGetExitWindowsRequest, StubGetSessionNotificationWindow, StubGetLastHtmlHelp.
  */
 
 #define _GNU_SOURCE
+#include <dlfcn.h>
 #include <errno.h>
 #include <fcntl.h>
 #include <pthread.h>
@@ -320,7 +322,7 @@ static int shutdown_privilege_enabled;
 static int32_t exit_count;
 static int32_t exit_last_flags = -1;
 static int32_t exit_last_granted;
-static intptr_t session_window;
+static intptr_t session_window;        /* kept by StubReset: the window belongs to the process */
 static int32_t help_count;
 static char help_file[1024];
 static char help_topic[1024];
@@ -403,7 +405,6 @@ static void reset_machine(void)
     exit_count = 0;
     exit_last_flags = -1;
     exit_last_granted = 0;
-    session_window = 0;
     help_count = 0;
     help_file[0] = 0;
     help_topic[0] = 0;
@@ -834,8 +835,8 @@ EXPORT BOOL EnumDisplaySettings(const char *lpszDeviceName, int32_t iModeNum, DE
     return enum_settings(lpszDeviceName, iModeNum, dm, 0);
 }
 
-EXPORT int32_t ChangeDisplaySettingsEx(const char *lpszDeviceName, const DEVMODEA *dm, intptr_t hwnd,
-                                       int32_t dwflags, int32_t lParam)
+static int32_t change_settings(const char *lpszDeviceName, const DEVMODEA *dm, intptr_t hwnd,
+                               int32_t dwflags, int32_t lParam)
 {
     uint32_t f = (uint32_t)dwflags;
     int i, rc, detach = 0;
@@ -915,6 +916,85 @@ EXPORT int32_t ChangeDisplaySettingsEx(const char *lpszDeviceName, const DEVMODE
         rc = set_primary(i, (f & CDS_UPDATEREGISTRY) != 0);
     normalise_layout();
     leave();
+    return rc;
+}
+
+/* What WM_DISPLAYCHANGE reports a change of: which displays are attached, their settings and
+ * the primary. */
+typedef struct {
+    int attached[NUM_DISPLAYS];
+    SETTING cur[NUM_DISPLAYS];
+    int primary;
+} LAYOUT;
+
+static void take_layout(LAYOUT *l)
+{
+    int i;
+    memset(l, 0, sizeof(*l));
+    enter();
+    for (i = 0; i < NUM_DISPLAYS; i++) {
+        l->attached[i] = displays[i].attached;
+        if (displays[i].attached)
+            l->cur[i] = displays[i].cur;
+    }
+    l->primary = primary;
+    leave();
+}
+
+/*
+ * Windows sends WM_DISPLAYCHANGE to the top-level windows once a display change is applied, and
+ * waits for them before ChangeDisplaySettingsEx returns: wParam is the primary display's depth,
+ * lParam its width (low word) and height (high word). Here the window is the one registered with
+ * WTSRegisterSessionNotification, a Mono Windows Forms window; Win32Stub.WindowMessages.Send (in
+ * stubs/Win32/WindowMessages.cs, compiled into the library) hands the message to its thread and
+ * waits, and is reached through the embedding API of the running Mono.
+ */
+static void send_display_change(const LAYOUT *l)
+{
+    void *(*get_root_domain)(void) = (void *(*)(void))dlsym(RTLD_DEFAULT, "mono_get_root_domain");
+    void *(*thread_attach)(void *) = (void *(*)(void *))dlsym(RTLD_DEFAULT, "mono_thread_attach");
+    void *(*image_loaded)(const char *) = (void *(*)(const char *))dlsym(RTLD_DEFAULT, "mono_image_loaded");
+    void *(*class_from_name)(void *, const char *, const char *) =
+        (void *(*)(void *, const char *, const char *))dlsym(RTLD_DEFAULT, "mono_class_from_name");
+    void *(*method_from_name)(void *, const char *, int) =
+        (void *(*)(void *, const char *, int))dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
+    void *(*runtime_invoke)(void *, void *, void **, void **) =
+        (void *(*)(void *, void *, void **, void **))dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
+    const SETTING *p = &l->cur[l->primary];
+    int32_t message = 0x007E; /* WM_DISPLAYCHANGE */
+    intptr_t window, wparam = p->bpp, lparam = (intptr_t)((p->h << 16) | (p->w & 0xFFFF));
+    void *image, *klass, *method, *args[4], *exception = NULL;
+
+    enter();
+    window = session_window;
+    leave();
+    if (!window || !get_root_domain || !thread_attach || !image_loaded || !class_from_name ||
+        !method_from_name || !runtime_invoke || !get_root_domain())
+        return;
+    thread_attach(get_root_domain());
+    image = image_loaded("Matrox.PowerDesk");
+    klass = image ? class_from_name(image, "Win32Stub", "WindowMessages") : NULL;
+    method = klass ? method_from_name(klass, "Send", 4) : NULL;
+    if (!method)
+        return;
+    args[0] = &window;
+    args[1] = &message;
+    args[2] = &wparam;
+    args[3] = &lparam;
+    runtime_invoke(method, NULL, args, &exception);
+}
+
+EXPORT int32_t ChangeDisplaySettingsEx(const char *lpszDeviceName, const DEVMODEA *dm, intptr_t hwnd,
+                                       int32_t dwflags, int32_t lParam)
+{
+    LAYOUT before, after;
+    int32_t rc;
+
+    take_layout(&before);
+    rc = change_settings(lpszDeviceName, dm, hwnd, dwflags, lParam);
+    take_layout(&after);
+    if (memcmp(&before, &after, sizeof(before)) != 0)
+        send_display_change(&after);
     return rc;
 }
 

@@ -555,7 +555,7 @@ namespace Matrox.PowerDesk
                     }
                 default:
                     {
-                        throw new ArgumentException("taskData", "The task ID is not recognized by the class factory.");
+                        throw new ArgumentException("The task ID is not recognized by the class factory.", "taskData");
                     }
             }
         }

@@ -113,29 +113,25 @@ namespace Matrox.PowerDesk
 		{
 			add
 			{
-				// Every add hooks the relay on every display again, so each display carries one
-				// relay delegate per listener added.
+				// The first listener hooks the relay on every display; later listeners share it.
+				bool first = mPanningHandlers == null;
 				mPanningHandlers += value;
 				// Add event notification for individual display		
 				foreach ( DisplayNotifications displayNotification in mDisplayNotifications.Values )
 				{
-					// Events raised by a display therefore reach mPanningHandlers once per hooked
-					// relay, which is once per registered listener.
-					displayNotification.Panning += new DisplayNotifications.DisplayPanningHandler(DisplayPanningEventHandler);						
+					if (first)
+						displayNotification.Panning += new DisplayNotifications.DisplayPanningHandler(DisplayPanningEventHandler);						
 				}
 			}
 			remove
 			{
 				mPanningHandlers -= value;
-				// The per-display relays are unhooked only when the last listener leaves; removing
-				// one of several listeners leaves all relays hooked.
+				// The per-display relays are unhooked when the last listener leaves.
 				if (mPanningHandlers==null)
 				{
 					// Remove individual event for each display if no registration
 					foreach ( DisplayNotifications displayNotification in mDisplayNotifications.Values )
 					{
-						// Each -= removes only one matching relay delegate, so displays hooked
-						// several times keep the rest.
 						displayNotification.Panning -= new DisplayNotifications.DisplayPanningHandler(DisplayPanningEventHandler);						
 					}
 				}
@@ -167,13 +163,15 @@ namespace Matrox.PowerDesk
 		{
 			add
 			{
-				// Same add/remove bookkeeping as Panning: one relay per display per listener,
-				// unhooked one per display when the last listener leaves.
+				// Same add/remove bookkeeping as Panning: one relay per display while anyone
+				// listens.
+				bool first = mHardwareCapabilitiesChangedHandlers == null;
 				mHardwareCapabilitiesChangedHandlers += value;
 				// Add event notification for individual display		
 				foreach ( DisplayNotifications displayNotification in mDisplayNotifications.Values )
 				{
-					displayNotification.HardwareCapabilitiesChanged += new DisplayNotifications.HardwareCapabilitiesChangedHandler(DisplayHardwareCapabilitiesChangedEventHandler);						
+					if (first)
+						displayNotification.HardwareCapabilitiesChanged += new DisplayNotifications.HardwareCapabilitiesChangedHandler(DisplayHardwareCapabilitiesChangedEventHandler);						
 				}
 			}
 			remove
@@ -208,11 +206,13 @@ namespace Matrox.PowerDesk
 			{
 				// Same add/remove bookkeeping as Panning, with this object passed as sender by the
 				// relay.
+				bool first = mCompletionTasksPendingHandlers == null;
 				mCompletionTasksPendingHandlers += value;
 				// Add event notification for individual display		
 				foreach ( DisplayNotifications displayNotification in mDisplayNotifications.Values )
 				{
-					displayNotification.CompletionTasksPending += new DisplayNotifications.CompletionTasksPendingHandler(CompletionTasksPendingEventHandler);						
+					if (first)
+						displayNotification.CompletionTasksPending += new DisplayNotifications.CompletionTasksPendingHandler(CompletionTasksPendingEventHandler);						
 				}
 			}
 			remove

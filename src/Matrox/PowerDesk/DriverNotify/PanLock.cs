@@ -35,11 +35,10 @@ namespace Matrox.PowerDesk.DriverNotify
 			//
 			System.Drawing.Point  cursorPos = System.Windows.Forms.Cursor.Position;
 
-			// Clamps X into [Left, Right], e.g. with Left 0 and Right 1024, X = 1500 becomes 1024
-			// and X = -5 becomes 0. Right is one past the last pixel, so the result can land on
-			// the edge column.
-			cursorPos.X = Math.Max ( Math.Min ( cursorPos.X, newCursorRect.Right ), newCursorRect.Left );
-			cursorPos.Y = Math.Max ( Math.Min ( cursorPos.Y, newCursorRect.Bottom ), newCursorRect.Top );
+			// Clamps X into [Left, Right - 1], e.g. with Left 0 and Right 1024, X = 1500 becomes 1023
+			// and X = -5 becomes 0; Right is one past the last pixel.
+			cursorPos.X = Math.Max ( Math.Min ( cursorPos.X, newCursorRect.Right - 1 ), newCursorRect.Left );
+			cursorPos.Y = Math.Max ( Math.Min ( cursorPos.Y, newCursorRect.Bottom - 1 ), newCursorRect.Top );
 			// Setting the position only when clamping is needed is not attempted; the cursor is
 			// always rewritten, even if it was already inside.
 			System.Windows.Forms.Cursor.Position = cursorPos;

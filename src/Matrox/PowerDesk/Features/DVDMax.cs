@@ -588,10 +588,12 @@ namespace Matrox.PowerDesk.Features {
 							
 							ArrayList al = new ArrayList();
 							
-							// Bit 1 is the only destination bit read here and maps to AspectRatio.
-							// The same bit is checked in AppliedAttributes in Apply.
+							// Bit 1 maps to AspectRatio, bit 2 to VideoRunning.
+							// Bit 1 is also checked in AppliedAttributes in Apply.
 							if((ff.SupportedAttributes & 1) == 1)
 								al.Add(DVDMaxDestinationAttribute.AspectRatio);
+							if((ff.SupportedAttributes & 2) == 2)
+								al.Add(DVDMaxDestinationAttribute.VideoRunning);
 
 							return (DVDMaxDestinationAttribute[])al.ToArray(typeof(DVDMaxDestinationAttribute));
 						}

@@ -384,7 +384,7 @@ namespace Matrox.PowerDesk.Features {
 				}
 				set {
 					if (!this.ThisIPixelTouch.IsAdjustable (PixelTouchAttribute.Origin)) {
-						throw new InvalidOperationException ("CurrentZoom not adjustable");
+						throw new InvalidOperationException ("Origin not adjustable");
 					}
 					mSetSourceAttribs.Origin = value;
 					mNewOrigin = value;
@@ -395,7 +395,7 @@ namespace Matrox.PowerDesk.Features {
 			PixelTouchPanningStyle IPixelTouch.PanningStyle {
 				get {
 					if (!this.ThisIPixelTouch.IsSupported (PixelTouchAttribute.PanningStyle)) {
-						throw new InvalidOperationException ("CurrentZoom not supported");
+						throw new InvalidOperationException ("PanningStyle not supported");
 					}
 					
 					ISettingsEditor editor = UserSettings.GetSettingsEditor ();
@@ -410,7 +410,7 @@ namespace Matrox.PowerDesk.Features {
 				}
 				set {
 					if (!this.ThisIPixelTouch.IsAdjustable (PixelTouchAttribute.PanningStyle)) {
-						throw new InvalidOperationException ("CurrentZoom not adjustable");
+						throw new InvalidOperationException ("PanningStyle not adjustable");
 					}
 					mSetDestinationAttribs.PanningStyle = (int)value;
 					mNewPanningStyle = value;
@@ -459,7 +459,7 @@ namespace Matrox.PowerDesk.Features {
 				}
 				set {
 					if (!this.ThisIPixelTouch.IsAdjustable (PixelTouchAttribute.Type)) {
-						throw new InvalidOperationException ("CurrentZoom not adjustable");
+						throw new InvalidOperationException ("ZoomType not adjustable");
 					}
 					mSetDestinationAttribs.ZoomType = (int)value;
 					mNewZoomType = value;

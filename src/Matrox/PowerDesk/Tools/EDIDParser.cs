@@ -225,12 +225,13 @@ namespace Matrox.PowerDesk.Tools
 		}
 
 		/// <summary>
-		/// Returns the tag byte at offset+3 for a block whose byte at offset+2 is 0. Otherwise it
-		/// returns one of two negative values, which never equal a tag.
+		/// Returns the tag byte at offset+3 for a block that starts with the two descriptor flag
+		/// bytes and whose byte at offset+2 is 0. Otherwise it returns one of two negative values,
+		/// which never equal a tag.
 		/// </summary>
 		private int BlockType(uint offset)
 		{
-			if (MatchesSubArray(mEdid, 0, EDID_V1_DESCRIPTOR_FLAG))
+			if (mEdid[offset] == EDID_V1_DESCRIPTOR_FLAG[0] && mEdid[offset + 1] == EDID_V1_DESCRIPTOR_FLAG[1])
 			{
 				// Timing descriptor block 1 does not always start at 0x36; so check for a valid descriptor first.
 				if (mEdid[offset + 2] != 0) // The third byte of a descriptor block must be 0 for a valid descriptor.
