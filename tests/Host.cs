@@ -102,14 +102,7 @@ namespace Matrox.PowerDesk.Tests
 		/// </summary>
 		public static void SendToHost(int message, int wParam)
 		{
-			IntPtr window = HostWindow;
-			Type xplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-			Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
-			MethodInfo send = xplatUI.GetMethod("SendMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public,
-				null, new Type[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
-			SingletonThread.Invoke(new MethodInvoker(delegate() {
-				send.Invoke(null, new object[] { window, Enum.ToObject(msg, message), new IntPtr(wParam), IntPtr.Zero });
-			}), null);
+			Win32Stub.WindowMessages.Send(HostWindow, message, new IntPtr(wParam), IntPtr.Zero);
 		}
 
 		/// <summary>

@@ -114,14 +114,15 @@ namespace Matrox.PowerDesk
 			add
 			{
 				// The first listener hooks the relay on every display; later listeners share it.
-				bool first = mPanningHandlers == null;
-				mPanningHandlers += value;
-				// Add event notification for individual display		
-				foreach ( DisplayNotifications displayNotification in mDisplayNotifications.Values )
+				if (mPanningHandlers==null)
 				{
-					if (first)
+					// Add event notification for individual display		
+					foreach ( DisplayNotifications displayNotification in mDisplayNotifications.Values )
+					{
 						displayNotification.Panning += new DisplayNotifications.DisplayPanningHandler(DisplayPanningEventHandler);						
+					}
 				}
+				mPanningHandlers += value;
 			}
 			remove
 			{
@@ -165,14 +166,15 @@ namespace Matrox.PowerDesk
 			{
 				// Same add/remove bookkeeping as Panning: one relay per display while anyone
 				// listens.
-				bool first = mHardwareCapabilitiesChangedHandlers == null;
-				mHardwareCapabilitiesChangedHandlers += value;
-				// Add event notification for individual display		
-				foreach ( DisplayNotifications displayNotification in mDisplayNotifications.Values )
+				if (mHardwareCapabilitiesChangedHandlers==null)
 				{
-					if (first)
+					// Add event notification for individual display		
+					foreach ( DisplayNotifications displayNotification in mDisplayNotifications.Values )
+					{
 						displayNotification.HardwareCapabilitiesChanged += new DisplayNotifications.HardwareCapabilitiesChangedHandler(DisplayHardwareCapabilitiesChangedEventHandler);						
+					}
 				}
+				mHardwareCapabilitiesChangedHandlers += value;
 			}
 			remove
 			{
@@ -206,14 +208,15 @@ namespace Matrox.PowerDesk
 			{
 				// Same add/remove bookkeeping as Panning, with this object passed as sender by the
 				// relay.
-				bool first = mCompletionTasksPendingHandlers == null;
-				mCompletionTasksPendingHandlers += value;
-				// Add event notification for individual display		
-				foreach ( DisplayNotifications displayNotification in mDisplayNotifications.Values )
+				if (mCompletionTasksPendingHandlers==null)
 				{
-					if (first)
+					// Add event notification for individual display		
+					foreach ( DisplayNotifications displayNotification in mDisplayNotifications.Values )
+					{
 						displayNotification.CompletionTasksPending += new DisplayNotifications.CompletionTasksPendingHandler(CompletionTasksPendingEventHandler);						
+					}
 				}
+				mCompletionTasksPendingHandlers += value;
 			}
 			remove
 			{
