@@ -179,15 +179,19 @@ namespace Matrox.PowerDesk.Tests
 			editor.SetSetting("Tests.Default", "user");
 			Assert.Equal("user", editor.GetSetting("Tests.Default"));
 
+			// A setting whose name starts with this one's keeps its own instances.
+			editor.SetSettingEx("Tests.PerOutputs", "output 0", 1);
 			editor.SetSettingEx("Tests.PerOutput", "output 0", 4);
 			editor.SetSettingEx("Tests.PerOutput", "output 1", 2);
 			editor.SetSettingEx("Tests.PerOutput", "output 0", 8);
 			Assert.Equal(8, editor.GetSettingEx("Tests.PerOutput", "output 0"));
 			Assert.Equal(2, editor.GetSettingEx("Tests.PerOutput", "output 1"));
 			Assert.Equal(-1, editor.GetSettingEx("Tests.PerOutput", "output 2", -1));
+			Assert.Equal(1, editor.GetSettingEx("Tests.PerOutputs", "output 0"));
 
 			editor.DeleteSetting("Tests.PerOutput");
 			Assert.Null(editor.GetSettingEx("Tests.PerOutput", "output 0"));
+			editor.DeleteSetting("Tests.PerOutputs");
 		}
 
 		[Fact]
@@ -235,8 +239,15 @@ namespace Matrox.PowerDesk.Tests
 			Assert.Equal(1, reader.GetSetting("Other"));
 			Assert.Equal("none", reader.GetSetting("Shared.A", "none"));
 
-			// A damaged file reads as empty.
+			// A damaged file reads as empty, and so does one that holds a type of no setting.
 			File.WriteAllText(file, "not a settings file");
+			Assert.Null(new FileSettingsReader(file).GetSetting("Other"));
+			Hashtable foreign = new Hashtable();
+			foreign["Other"] = 1;
+			foreign["Foreign"] = new Version(1, 2);
+			using (FileStream stream = File.Create(file))
+				new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, foreign);
+			Assert.Null(new FileSettingsEditor(file).GetSetting("Foreign"));
 			Assert.Null(new FileSettingsReader(file).GetSetting("Other"));
 			File.Delete(file);
 		}
@@ -306,6 +317,11 @@ namespace Matrox.PowerDesk.Tests
 			Assert.Equal(258, Conversions.BytesToInt32(new byte[] { 2, 1, 0, 0 }));
 			Assert.Throws<ArgumentException>(delegate() { Conversions.BytesToInt32(new byte[] { 1 }); });
 			Assert.Equal("AB", Conversions.BytesToString(new byte[] { 65, 0, 66, 0, 0, 0, 67, 0 }));
+			// No zero character: the text ends with the array, not in the memory that follows it.
+			byte[] unterminated = { 65, 0, 66, 0, 67, 0, 68, 0 };
+			byte[] following = { 69, 0, 70, 0 };
+			Assert.Equal("ABCD", Conversions.BytesToString(unterminated));
+			GC.KeepAlive(following);
 			Assert.Equal('c', Conversions.IntIndexToChar(Conversions.CharIndexToInt('C')));
 			Assert.Equal('?', Conversions.IntIndexToChar(-1));
 

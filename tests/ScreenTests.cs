@@ -337,6 +337,7 @@ namespace Matrox.PowerDesk.Tests
 			// Chinese keeps the folder names it used to ship with.
 			WithCulture("zh-TW", () => Assert.Equal(new string[] { @"zh-CHT\g.chm", @"zh\g.chm", "g.chm" }, LocalizationPaths.GetSubPathCandidates("g.chm")));
 			WithCulture("zh-CN", () => Assert.Equal(@"zh-CHS\g.chm", LocalizationPaths.GetSubPathCandidates("g.chm")[0]));
+			WithCulture("zh-SG", () => Assert.Equal(@"zh-CHS\g.chm", LocalizationPaths.GetSubPathCandidates("g.chm")[0]));
 		}
 
 		private static void Register(string extension, string type, bool openCommand)

@@ -184,6 +184,19 @@ namespace Matrox.PowerDesk.Tests
 			Applier.Done -= onDone;
 		}
 
+		/// <summary>
+		/// A task of no part of the library.
+		/// </summary>
+		[Serializable]
+		private class ForeignTask : ICompletionTask
+		{
+			public static bool Executed;
+			public bool NeedsPrompting { get { return false; } }
+			public string Description { get { return ""; } }
+			public bool Reboots { get { return false; } }
+			public bool Execute() { Executed = true; return true; }
+		}
+
 		[Fact]
 		public void TasksAfterARebootWaitForTheNextStart()
 		{
@@ -208,6 +221,13 @@ namespace Matrox.PowerDesk.Tests
 			Assert.True(((IStartable)Plugins.PluginInstances.GetPlugin(typeof(Tasks.CompletionTasksAtReboot))).Initialize());
 			Assert.False(File.Exists(PostRebootFile));
 			Assert.True(((IStartable)Plugins.PluginInstances.GetPlugin(typeof(TasksAtReboot))).Initialize());
+
+			// A task file that holds a type of no part of the library is dropped unread.
+			using (FileStream stream = File.Create(PostRebootFile))
+				new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new ICompletionTask[] { new ForeignTask() });
+			Assert.True(((IStartable)Plugins.PluginInstances.GetPlugin(typeof(Tasks.CompletionTasksAtReboot))).Initialize());
+			Assert.False(ForeignTask.Executed);
+			Assert.False(File.Exists(PostRebootFile));
 			Machine.Reset();
 		}
 

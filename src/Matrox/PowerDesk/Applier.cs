@@ -161,6 +161,8 @@ namespace Matrox.PowerDesk
                 }
             }
 
+            foreach (PowerDesk.Escapes.Transaction t in transactions)
+                t.End();
             Working = false;
             if (sDone != null)
                 sDone.Invoke();
@@ -211,6 +213,8 @@ namespace Matrox.PowerDesk
                             return true;
                         }
                     }
+                    foreach (PowerDesk.Escapes.Transaction t in transactions)
+                        t.End();
                 }
                 else
                 {
@@ -429,6 +433,7 @@ namespace Matrox.PowerDesk
             {
                 FileStream fs = new FileStream(pathFile, FileMode.OpenOrCreate);
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new Settings.StoredTypesBinder();
                 try
                 {
                     tasks = (ICompletionTask[])bf.Deserialize(fs);

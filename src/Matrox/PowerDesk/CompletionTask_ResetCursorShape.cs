@@ -77,6 +77,7 @@ namespace Matrox.PowerDesk
 					// Modal, so Execute blocks until the dialog closes, and returns true whatever
 					// the user did there.
 					formCursorShapeReset.ShowDialog();
+					formCursorShapeReset.Dispose();
 				}
 				else
 				{

@@ -45,11 +45,18 @@ namespace Matrox.PowerDesk
 				FileStream fs = new FileStream (fileName, FileMode.Open);
 				BinaryFormatter formatter = new BinaryFormatter();
 
-				tasks = (CompletionTask[]) formatter.Deserialize (fs);
-				fs.Close();
+				formatter.Binder = new Settings.StoredTypesBinder();
+				try
+				{
+					tasks = (CompletionTask[]) formatter.Deserialize (fs);
+				}
+				finally
+				{
+					fs.Close();
 
-				// delete the file
-				File.Delete (fileName);
+					// delete the file
+					File.Delete (fileName);
+				}
 			}
 			return tasks;
 		}

@@ -49,9 +49,12 @@ namespace Matrox.PowerDesk
 			string returnValue;
 
 			// The bytes are read as UTF-16 code units, two bytes per character, up to the first
-			// zero character. An empty array throws at bytes[0].
+			// zero character or the end of the array. An empty array throws at bytes[0].
 			fixed ( byte* ptr = &bytes[0] )
-				returnValue = new string((char*) ptr);
+				returnValue = new string((char*) ptr, 0, bytes.Length / 2);
+
+			if (returnValue.IndexOf('\0') != -1)
+				returnValue = returnValue.Substring(0, returnValue.IndexOf('\0'));
 
 			return returnValue;
 		}

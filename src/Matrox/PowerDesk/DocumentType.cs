@@ -43,9 +43,12 @@ namespace Matrox.PowerDesk
 				// exception is logged below and false is returned.
 				RegistryKey key1 = Registry.ClassesRoot.OpenSubKey(extension);
 				string key = (string) key1.GetValue(null);
+				key1.Close();
 
 				RegistryKey subKey1 = Registry.ClassesRoot.OpenSubKey(key + "\\shell\\open\\command");
 				result = (subKey1 != null);
+				if (result)
+					subKey1.Close();
 			}
 			catch (Exception ex)
 			{
@@ -70,7 +73,7 @@ namespace Matrox.PowerDesk
 			{
 				try
 				{
-					Process.Start(document);
+					using (Process.Start(document)) {}
 				}
 				catch
 				{
@@ -80,7 +83,7 @@ namespace Matrox.PowerDesk
 					ProcessStartInfo si = new ProcessStartInfo("cmd.exe", "/c start \"\" \"" + document.Replace("\"", "") + "\"");
 					si.WindowStyle = ProcessWindowStyle.Hidden;
 
-					Process.Start(si);
+					using (Process.Start(si)) {}
 				}
 
 				// True once either start call returns without throwing.

@@ -102,7 +102,7 @@ namespace Matrox.PowerDesk
 				addIt = true;
 				foreach( Object o2 in tmp )
 				{
-					if( o2.Equals( o1 ) )
+					if( Object.Equals( o2, o1 ) )
 					{
 						addIt = false;
 						break;
@@ -143,7 +143,7 @@ namespace Matrox.PowerDesk
 				addIt = true;
 				foreach( Object o2 in tmp )
 				{
-					if( o2.Equals( o1 ) )
+					if( Object.Equals( o2, o1 ) )
 					{
 						addIt = false;
 						break;

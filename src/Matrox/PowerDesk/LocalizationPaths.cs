@@ -27,7 +27,7 @@ namespace Matrox.PowerDesk
 			// fact that we used to ship with cultureName = ShortLanguageCountryCode
 			if( cultInfo.TwoLetterISOLanguageName == "zh" )
 			{
-				if( cultInfo.Name == "zh-CN" || cultInfo.Name == "zh-CHS" )
+				if( cultInfo.Name == "zh-CN" || cultInfo.Name == "zh-SG" || cultInfo.Name == "zh-CHS" || cultInfo.Name.StartsWith( "zh-Hans" ) )
 				{
 					cultureName = "zh-CHS";
 				}

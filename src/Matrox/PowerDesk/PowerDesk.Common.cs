@@ -33,7 +33,7 @@ namespace Matrox.PowerDesk
 				mInstances[uniqueId] = instance;
 			}
 
-			private Hashtable mInstances = new Hashtable();
+			private Hashtable mInstances = Hashtable.Synchronized(new Hashtable());
 		}
 
 		internal Singleton()
@@ -55,17 +55,23 @@ namespace Matrox.PowerDesk
 				Mutex		mutex = new Mutex(false, uniqueId);
 
 				mutex.WaitOne();
-				// Check again while inside the synchro code
-				instance = singleton.GetInstance(uniqueId);
-				// If the instance was not created in the middle of the above
-				// sync code then we should create it now.
-				if (instance == null)
+				try
 				{
-					instance = SingletonThread.Invoke(creator, args);
-					singleton.SetInstance(uniqueId, instance);
+					// Check again while inside the synchro code
+					instance = singleton.GetInstance(uniqueId);
+					// If the instance was not created in the middle of the above
+					// sync code then we should create it now.
+					if (instance == null)
+					{
+						instance = SingletonThread.Invoke(creator, args);
+						singleton.SetInstance(uniqueId, instance);
+					}
 				}
-				mutex.ReleaseMutex();
-				mutex.Close();
+				finally
+				{
+					mutex.ReleaseMutex();
+					mutex.Close();
+				}
 			}
 			return instance;
 		}

@@ -69,7 +69,10 @@ namespace Matrox.ResourceManagement
 
 		public static Icon ReadIcon( Assembly assembly, String imageName )
 		{
-			return new Icon(SolvitraResourceReader.Read( assembly, imageName ));
+			using( Stream stream = SolvitraResourceReader.Read( assembly, imageName ) )
+			{
+				return new Icon( stream );
+			}
 		}
 
 		#endregion

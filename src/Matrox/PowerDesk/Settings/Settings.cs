@@ -27,6 +27,7 @@ namespace Matrox.PowerDesk.Settings
 					);
 				System.Runtime.Serialization.Formatters.Binary.BinaryFormatter	b = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 
+				b.Binder = new StoredTypesBinder();
 				try
 				{
 					mHash = (Hashtable) b.Deserialize(f);
@@ -104,6 +105,7 @@ namespace Matrox.PowerDesk.Settings
 					);
 				System.Runtime.Serialization.Formatters.Binary.BinaryFormatter	b = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 
+				b.Binder = new StoredTypesBinder();
 				try
 				{
 					mHash = (Hashtable) b.Deserialize(f);
@@ -137,9 +139,15 @@ namespace Matrox.PowerDesk.Settings
 				);
 			System.Runtime.Serialization.Formatters.Binary.BinaryFormatter	b = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 
-			b.Serialize(f, mHash);
-			f.Flush();
-			f.Close();
+			try
+			{
+				b.Serialize(f, mHash);
+				f.Flush();
+			}
+			finally
+			{
+				f.Close();
+			}
 		}
 
 		public virtual void SetSetting(string name, object value)
@@ -176,6 +184,31 @@ namespace Matrox.PowerDesk.Settings
 		}
 	}
 
+	/// <summary>
+	/// Lets a binary formatter build only the library's own types and the plain values that
+	/// settings and tasks hold, so that a stored file that others can write names no other type.
+	/// </summary>
+	internal sealed class StoredTypesBinder : System.Runtime.Serialization.SerializationBinder
+	{
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			Type	type = Type.GetType(typeName + ", " + assemblyName, false);
+			Type	element = type;
+
+			while ((element != null) && element.HasElementType)
+			{
+				element = element.GetElementType();
+			}
+			if ((element == null) || ((element.Assembly != typeof(StoredTypesBinder).Assembly) && !element.IsPrimitive && (Array.IndexOf(sValueTypes, element) == -1)))
+			{
+				throw new System.Runtime.Serialization.SerializationException("A stored file may not hold the type " + typeName + ".");
+			}
+			return type;
+		}
+
+		private static readonly Type[]	sValueTypes = { typeof(string), typeof(Hashtable), typeof(System.Drawing.Point), typeof(System.Drawing.Size), typeof(System.Drawing.Rectangle) };
+	}
+
 	internal class RegistrySettingsReader : System.MarshalByRefObject, ISettingsReader
 	{
 		public RegistrySettingsReader(RegistryKey baseKey, string subKeyPath)
@@ -204,7 +237,7 @@ namespace Matrox.PowerDesk.Settings
 					catch (TypeLoadException e)
 					{
 						DiagnosticLog.LogException(e);
-						return null;
+						value = null;
 					}
 					catch (System.Exception e)
 					{
@@ -343,7 +376,7 @@ namespace Matrox.PowerDesk.Settings
 				foreach (string valueName in key.GetValueNames())
 				{
 					// Look for descriptor values only and deduce last index from there:
-					if ((valueName.StartsWith(name) == true) && (valueName.IndexOf(DescriptorToken) != -1))
+					if (valueName.StartsWith(name + DescriptorToken) == true)
 					{
 						int		valueIndex = Convert.ToInt32(valueName.Substring(name.Length + DescriptorToken.Length));
 

@@ -10,9 +10,11 @@ namespace Matrox.PowerDesk.Tasks
 	{
 		bool IStartable.Initialize()
 		{
+			RegistryKey		setupTasksKey = null;
+
 			try
 			{
-				RegistryKey		setupTasksKey = Registry.LocalMachine.OpenSubKey(MatroxKeys.SetupTasks);
+				setupTasksKey = Registry.LocalMachine.OpenSubKey(MatroxKeys.SetupTasks);
 
 				if (setupTasksKey != null)
 				{
@@ -44,12 +46,18 @@ namespace Matrox.PowerDesk.Tasks
 							UserSharedSettings.GetSettingsEditor().SetSetting("SetupTasksProcessedCount", requestCount);
 						}
 					}
-					setupTasksKey.Close();
 				}
 			}
 			catch (System.Exception e)
 			{
 				DiagnosticLog.LogException(e);
+			}
+			finally
+			{
+				if (setupTasksKey != null)
+				{
+					setupTasksKey.Close();
+				}
 			}
 			return true;
 		}

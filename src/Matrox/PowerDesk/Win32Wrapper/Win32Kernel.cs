@@ -79,7 +79,7 @@ namespace Matrox.PowerDesk.Win32Wrapper
             IntPtr templateFile);
 
         [DllImport("Kernel32.dll", SetLastError=true)]
-        private static extern bool CloseHandle(IntPtr handle);
+        internal static extern bool CloseHandle(IntPtr handle);
 
         /// <summary>
         /// Creates a new empty file with a null DACL, so that every account (the services as well
