@@ -63,7 +63,7 @@ public class EdidParser
 		m_yearOfManufacture = GetYear(17);
 
 		//get signal type
-		m_isDigital = GetType(24);
+		m_isDigital = GetType(20);
 
 		//get monitor name in the EDID
 		bool hasName = false;
@@ -165,8 +165,8 @@ public class EdidParser
 
 	private bool GetType(uint index)
 	{
-		// The signal type comes from the lowest bit of byte 24.
-		return ((m_edidData[index] & 0x01) == 0x01);
+		// The signal type comes from the top bit of the input definition byte, byte 20.
+		return ((m_edidData[index] & 0x80) == 0x80);
 	}
 
 	private string GetSerial(uint index)

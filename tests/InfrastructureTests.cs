@@ -143,6 +143,13 @@ namespace Matrox.PowerDesk.Tests
 			Assert.Equal(10, parser.ManufactureWeek);
 			Assert.Equal(2004, parser.ManufactureYear);
 			Assert.True(parser.GTFCompliant);
+
+			// The library's other EDID reader: bit 7 of byte 20 marks a digital input.
+			Assert.False(new EdidParser(Edid(true)).IsDigital);
+			byte[] digital = Edid(true);
+			digital[20] = 0x80;
+			digital[127] -= 0x80;
+			Assert.True(new EdidParser(digital).IsDigital);
 		}
 
 		[Fact]
