@@ -137,9 +137,9 @@ public class EdidParser
 	private string GetProductID(uint index)
 	{
 		string id = "";
-		// Byte 11 is the high byte and byte 10 the low byte. Each byte is printed without zero
-		// padding, so 0x0A07 becomes "A7" rather than "0A07".
-		id = m_edidData[index + 1].ToString("X") + m_edidData[index].ToString("X");
+		// Byte 11 is the high byte and byte 10 the low byte. Each byte is printed as two hex
+		// digits, so 0x0A07 becomes "0A07".
+		id = m_edidData[index + 1].ToString("X2") + m_edidData[index].ToString("X2");
 		return id;
 	}
 
@@ -188,22 +188,22 @@ public class EdidParser
 
 	private string GetFourBytesSerialNumber(uint index)
 	{
-		int value = 0;
+		uint value = 0;
 		uint i;
 		for (i = 0; i < 4; i ++)
 		{
-			// The shift of 24 can push bit 31 into the sign bit, so a large value prints as a
-			// negative number.
-			value += m_edidData[index + i] << (byte) (8 * i);
+			// The number is unsigned, so a top byte of 0x80 or more still prints as a positive
+			// number.
+			value += (uint) m_edidData[index + i] << (byte) (8 * i);
 		}
 		return value.ToString();
 	}
 
 	private int GetDetailType(uint index)
 	{
-		// m_vesaHeader is two zero bytes. Any 00 00 pair in the block counts as a match, and with
-		// no match the result is -2.
-		if (Search(m_edidData, 0, m_vesaHeader))
+		// m_vesaHeader is two zero bytes. The descriptor must start with them; otherwise it is a
+		// timing block and the result is -2.
+		if (m_edidData[index] == m_vesaHeader[0] && m_edidData[index + 1] == m_vesaHeader[1])
 		{
 			// The tag is read only when byte 2 of the descriptor is 0. Any other value gives -1.
 			if (m_edidData[index + 2] != 0)
@@ -255,8 +255,8 @@ public class EdidParser
 	private bool Search(byte[] sourceArray, int index, byte[] serchArray)
 	{
 		int i;
-		// The search scans every start position up to the last one where the whole pattern still
-		// fits. An empty pattern matches immediately.
+		// Only the start position is tried: the pattern must sit at index and fit there. An empty
+		// pattern matches immediately.
 		for (i = index; i <= (sourceArray.Length - serchArray.Length); i++)
 		{
 			int j;
@@ -267,10 +267,7 @@ public class EdidParser
 					break;
 				}
 			}
-			if (j == serchArray.Length)
-			{
-				return true;
-			}
+			return (j == serchArray.Length);
 		}
 		return false;
 	}

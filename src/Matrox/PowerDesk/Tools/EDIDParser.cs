@@ -136,8 +136,8 @@ namespace Matrox.PowerDesk.Tools
 			mIDManufacturerName = GetIDManufacturerName(ID_MANUFACTURER_NAME);
 			mIDProductCode = GetIDProductCode(ID_MODEL);
 
-			// The fallback model is the ID code followed by the product code, so "DEL" and "40A"
-			// give "DEL40A".
+			// The fallback model is the ID code followed by the product code, so "DEL" and "400A"
+			// give "DEL400A".
 			if (mModel.Length == 0)
 				mModel = mIDManufacturerName + mIDProductCode;
 
@@ -166,9 +166,9 @@ namespace Matrox.PowerDesk.Tools
 		{
 			string ret = "";
 
-			// The code is little-endian, and each byte is formatted as hex without padding. Bytes
-			// 0x0A and 0x40 therefore give "40A", not "400A".
-			ret = mEdid[offset+1].ToString("X") + mEdid[offset+0].ToString("X");
+			// The code is little-endian, and each byte is formatted as two hex digits. Bytes 0x0A
+			// and 0x40 therefore give "400A".
+			ret = mEdid[offset+1].ToString("X2") + mEdid[offset+0].ToString("X2");
 
 			return ret;
 		}
@@ -214,12 +214,12 @@ namespace Matrox.PowerDesk.Tools
 
 		private string GetDefaultSerialNumber(uint offset)
 		{
-			Int32 serialNumber = 0;
+			UInt32 serialNumber = 0;
 
-			// The bytes are combined little-endian into a signed Int32, so 01 00 00 00 gives "1",
-			// and a top byte of 0x80 or more prints as a negative number.
+			// The bytes are combined little-endian into an unsigned UInt32, so 01 00 00 00 gives
+			// "1", and a top byte of 0x80 or more still prints as a positive number.
 			for (uint i = 0; i < 4; ++i)
-				serialNumber |= mEdid[offset + i] << (byte) (8 * i);
+				serialNumber |= (UInt32) mEdid[offset + i] << (byte) (8 * i);
 
 			return serialNumber.ToString();
 		}
@@ -271,8 +271,7 @@ namespace Matrox.PowerDesk.Tools
 		}
 
 		/// <summary>
-		/// Returns true if subArray occurs at any position from sourceStartIndex onward, not only
-		/// at that index.
+		/// Returns true if subArray occurs at sourceStartIndex.
 		/// </summary>
 		private bool MatchesSubArray(byte[] source, int sourceStartIndex, byte[] subArray)
 		{
@@ -285,8 +284,7 @@ namespace Matrox.PowerDesk.Tools
 						break;
 				}
 
-				if (j == subArray.Length)
-					return true;
+				return j == subArray.Length;
 			}
 
 			return false;
