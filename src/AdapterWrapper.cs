@@ -386,7 +386,7 @@ public sealed partial class AdapterCatalog {
 						// A package revision below 128 keeps the G400 naming; 128 or above always
 						// reports G450.
 						if (this.Parameters.versions.GetPackageRevision() < 128) {
-							switch (this.Parameters.hardware.GetProductionSubDeviceId() & 0xE0) {
+							switch (this.Parameters.hardware.GetProductionSubDeviceId() & 0xF00) {
 								case 0x300: return AdapterType.G400_Millennium;
 								case 0x700: return AdapterType.G400_MillenniumMax;
 								case 0x400: return AdapterType.G400_Marvel;
@@ -399,7 +399,7 @@ public sealed partial class AdapterCatalog {
 
 					// G100s.
 					case 271257600: case 271257601: {
-						switch (this.Parameters.hardware.GetProductionSubDeviceId() & 0xE0) {
+						switch (this.Parameters.hardware.GetProductionSubDeviceId() & 0xF0) {
 							case 0x0000: return AdapterType.G100_Generic;
 							case 0x0020: return AdapterType.G100_Productiva;
 							case 0x0040: return AdapterType.G100_Mystique;

@@ -368,9 +368,9 @@ namespace Matrox.PowerDesk
 					}
 					case 0x102B1000:
 					case 0x102B1001: 
-						// Masked value 0x10 can never match, because the 0xE0 mask clears bit 4.
-						// Values 0x60, 0xA0, 0xC0 and 0xE0 give Unknown.
-						switch (this.BoardInfo.ProductID & 0xE0)	// From productID:
+						// The 0xF0 mask keeps bit 4, which marks the MMS board (0x10). Other
+						// masked values give Unknown.
+						switch (this.BoardInfo.ProductID & 0xF0)	// From productID:
 						{
 							case 0x00: return AdapterType.G100_Generic;
 							case 0x20: return AdapterType.G100_Productiva;

@@ -585,7 +585,7 @@ namespace Matrox.PowerDesk.Devices
 						//G100, G100AGP
 						case 0x102B1000: 
 						case 0x102B1001: 
-							switch( ThisAdapterInfo.mBoardInfo.ProductID & 0xE0 )
+							switch( ThisAdapterInfo.mBoardInfo.ProductID & 0xF0 )
 							{
 								//VGA Chip
 								case 0:
