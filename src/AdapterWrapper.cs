@@ -97,10 +97,11 @@ public sealed partial class AdapterCatalog {
 		
 		/// <summary>
 		/// Equality and hashing delegate to the inner adapter, so a wrapper compares equal to the
-		/// adapter it wraps.
+		/// adapter it wraps and to any other wrapper of it.
 		/// </summary>
 		public override bool Equals(object src) {
-			return this.adapter.Equals(src);
+			AdapterWrapper wrapper = src as AdapterWrapper;
+			return this.adapter.Equals(wrapper != null ? wrapper.adapter : src);
 		}
 		
 		public override int GetHashCode() {

@@ -29,11 +29,13 @@ namespace Matrox.PowerDesk.Commands
 				return _value + " (Attached)";
 			}
 			/// <summary>
-			/// Equality and hash both come from the wrapped adapter, so they agree with each other.
+			/// Equality and hash both come from the wrapped adapter, so they agree with each other;
+			/// another wrapper is compared by the adapter it wraps.
 			/// </summary>
 			public override bool Equals(object src)
 			{
-				return _value.Equals( src );
+				AttachedAdapter other = src as AttachedAdapter;
+				return _value.Equals( other != null ? other._value : src );
 			}
 			public override int GetHashCode()
 			{
