@@ -491,7 +491,7 @@ namespace Matrox.PowerDesk
 		{
             Point point = new Point(0, 0);
 
-            bool rectIsValid = true;
+            bool rectIsValid = false;
 
             Win32.DEVMODE thisDisplayDevMode = new Win32.DEVMODE();
             thisDisplayDevMode.dmSize = (short)Marshal.SizeOf(thisDisplayDevMode);
@@ -499,6 +499,7 @@ namespace Matrox.PowerDesk
             // position and the proposed size is ignored.
             if (Win32.EnumDisplaySettingsEx(Name, Win32.ENUM_REGISTRY_SETTINGS, ref thisDisplayDevMode, 0))
             {
+                rectIsValid = true;
                 point.X = thisDisplayDevMode.u.dmPosition.x;
                 point.Y = thisDisplayDevMode.u.dmPosition.y;
 
@@ -572,6 +573,7 @@ namespace Matrox.PowerDesk
             {
                 // Fallback is the same right-of-everything rule as FindValidLocation, used when
                 // there is no registry position or the saved spot fails the checks above.
+                point = new Point(0, 0);
                 foreach (AttachedDisplay attachedDisplay in AttachedDisplay.AllAttachedDisplays)
                 {
                     if (attachedDisplay.Area.Right > point.X)
