@@ -330,9 +330,11 @@ namespace Matrox.PowerDesk
 			}
 			else
 			{
-				// Without a GUID on this side the test gives up and lets the next test decide.
+				// Without a GUID on this side the test lets the next test decide only when the
+				// other side has none either; otherwise it is decided and unequal, as below.
 				result = false;
-				return false;
+				StartIdx = adapter.mDisplay.DeviceKey.IndexOf('{');
+				return StartIdx != -1 && StartIdx < adapter.mDisplay.DeviceKey.IndexOf('}');
 			}
 
 
@@ -399,9 +401,9 @@ namespace Matrox.PowerDesk
 						string[] valueNamesDisplay = subKeyDisplay.GetValueNames();
 
 						// Only the first value under VolatileSettings is read; a subkey with no
-						// values makes this index throw.
-						string valueName = valueNames[0];
-						string valueNameDisplay = valueNamesDisplay[0];
+						// values reads as a missing value.
+						string valueName = valueNames.Length > 0 ? valueNames[0] : null;
+						string valueNameDisplay = valueNamesDisplay.Length > 0 ? valueNamesDisplay[0] : null;
 
 						byte[] valueKeyAdapter = (byte[]) subKey.GetValue(valueName);
 						byte[] valueKeyDisplay = (byte[]) subKeyDisplay.GetValue(valueNameDisplay);	
