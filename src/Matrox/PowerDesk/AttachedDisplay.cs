@@ -271,7 +271,7 @@ namespace Matrox.PowerDesk
 			// The base constructor has already thrown for an unknown name, so this only rejects
 			// known but detached displays.
 			if (!AttachedToDesktop)
-				throw new ArgumentException("name", "Does not represent a display attached to the desktop");
+				throw new ArgumentException("Does not represent a display attached to the desktop", "name");
 		}
 
 		/// <summary>

@@ -315,7 +315,7 @@ namespace Matrox.PowerDesk.Devices {
                 get {
                     Adapter.Validate(this);
                     // PCI Vendor IDs
-                    switch (Info.VendorId.ToUpper()) {
+                    switch ((Info.VendorId ?? "").ToUpper()) {
                     case "1002": // ATI
                         return AdapterFamily.UnknownAti;
                     case "12D2": // NVIDIA/SGS-Thomson

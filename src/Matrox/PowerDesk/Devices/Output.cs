@@ -151,9 +151,9 @@ namespace Matrox.PowerDesk.Devices
 			#region IOutput implementation
 
 			/// <summary>
-			/// Only the upper bound is checked; a negative index passes this test.
+			/// The index must lie from 0 to the adapter's output count less one.
 			/// </summary>
-			bool IOutput.Valid { get { return mAdapter.Valid && mIndex < mAdapter.OutputCount; } }
+			bool IOutput.Valid { get { return mAdapter.Valid && mIndex >= 0 && mIndex < mAdapter.OutputCount; } }
 			IPowerDeskCompatibleAdapter IOutput.PowerDeskCompatibleAdapter { get { Validate(); return mAdapter; } }
 			IPowerDeskCompatibleMonitor IOutput.PowerDeskCompatibleMonitor { get { Validate(); return PowerDeskCompatibleMonitor.FromOutput(this); } }
 			/// <summary>

@@ -211,6 +211,7 @@ namespace Matrox.PowerDesk.Devices
                             int XRes = Convert.ToInt32( XYRes[0] );
                             int YRes = Convert.ToInt32( XYRes[1] );
 
+                            int count = list.Count;
                             RegistryKey regKeyRes = regKeyModes.OpenSubKey( resolution );
                             if( regKeyRes != null )
                             {
@@ -295,10 +296,9 @@ namespace Matrox.PowerDesk.Devices
                                 }
                                 regKeyRes.Close();
                             }
-                            // This checks the whole list, not just this resolution, so a width and
-                            // height only entry is added only while no earlier resolution produced
-                            // any range.
-                            if( list.Count == 0 )
+                            // A resolution that produced no range gets a width and height only
+                            // entry.
+                            if( list.Count == count )
                             {
                                 MonitorRange monRange = new MonitorRange();
                                 monRange.iWidth = XRes;
