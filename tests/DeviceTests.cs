@@ -205,6 +205,10 @@ namespace Matrox.PowerDesk.Tests
 			Assert.Equal(new Point(0, 0), second.Area.Location);
 			Assert.Equal(30, second.WorkArea.Top);
 			Assert.Equal(@"\\.\DISPLAY2", AttachedDisplay.PrimaryDisplay.Name);
+			// The new layout is saved: a display attached next applies it and lands right of it.
+			Display.FromName(@"\\.\DISPLAY3").AttachedToDesktop = true;
+			Assert.Equal(new Point(-1280, 0), first.Area.Location);
+			Assert.Equal(new Point(1280, 0), Attached(@"\\.\DISPLAY3").Area.Location);
 			Machine.Reset();
 		}
 

@@ -312,11 +312,29 @@ namespace Matrox.PowerDesk
 				if (!value)
 					throw new ApplicationException("Setting Primary to false is not allowed.  Set the new Primary display to true on the intended display instead.");
 
-				// The current mode is reapplied with CDS_SET_PRIMARY and without
-				// CDS_UPDATEREGISTRY, so the change is not saved to the registry here.
+				// The primary sits at the origin: the current mode is saved there with
+				// CDS_SET_PRIMARY, every other attached display is saved moved by the same offset,
+				// and the reset applies them together.
 				Win32.DEVMODE devMode = this.Win32DevMode;
-				if (Win32.ChangeDisplaySettingsEx(this.Name, ref devMode, IntPtr.Zero, Win32.CDS_SET_PRIMARY, 0) != Win32.DISP_CHANGE_SUCCESSFUL)
+				Point offset = new Point(devMode.u.dmPosition.x, devMode.u.dmPosition.y);
+				devMode.u.dmPosition.x = 0;
+				devMode.u.dmPosition.y = 0;
+				devMode.dmFields |= Win32.DM_POSITION;
+				if (Win32.ChangeDisplaySettingsEx(this.Name, ref devMode, IntPtr.Zero, Win32.CDS_SET_PRIMARY | Win32.CDS_UPDATEREGISTRY | Win32.CDS_NORESET, 0) != Win32.DISP_CHANGE_SUCCESSFUL)
 					throw new ApplicationException("Unable to set display as primary");
+				foreach (AttachedDisplay display in AllAttachedDisplays)
+				{
+					if (display.Name != this.Name)
+					{
+						Win32.DEVMODE moved = new Win32.DEVMODE();
+						moved.dmSize = (short) Marshal.SizeOf(moved);
+						moved.dmFields = Win32.DM_POSITION;
+						moved.u.dmPosition.x = display.Area.X - offset.X;
+						moved.u.dmPosition.y = display.Area.Y - offset.Y;
+						Win32.ChangeDisplaySettingsEx(display.Name, ref moved, IntPtr.Zero, Win32.CDS_UPDATEREGISTRY | Win32.CDS_NORESET, 0);
+					}
+				}
+				Win32Ex.ResetAllDisplaySettings();
 			}
 		}
 

@@ -206,13 +206,31 @@ namespace Matrox.PowerDesk.Devices
 					{
 						throw new ApplicationException("Setting Primary to false is not allowed.  Set the new Primary display to true on the intended display instead.");
 					}
-					// The current mode is reapplied with CDS_SET_PRIMARY, without saving it to the
-					// registry.
+					// The primary sits at the origin: the current mode is saved there with
+					// CDS_SET_PRIMARY, every other attached display is saved moved by the same
+					// offset, and the reset applies them together.
 					Win32Display.DEVMODE devMode = CurrentDevMode;
-					if (Win32Display.ChangeDisplaySettingsEx(mDisplay.Name, ref devMode, IntPtr.Zero, Win32Display.CDS_FLAGS.SET_PRIMARY, 0) != Win32Display.DISP_CHANGE_SUCCESSFUL)
+					Point offset = new Point(devMode.u.dmPosition.x, devMode.u.dmPosition.y);
+					devMode.u.dmPosition.x = 0;
+					devMode.u.dmPosition.y = 0;
+					devMode.dmFields |= Win32Display.DM_POSITION;
+					if (Win32Display.ChangeDisplaySettingsEx(mDisplay.Name, ref devMode, IntPtr.Zero, Win32Display.CDS_FLAGS.SET_PRIMARY | Win32Display.CDS_UPDATEREGISTRY | Win32Display.CDS_NORESET, 0) != Win32Display.DISP_CHANGE_SUCCESSFUL)
 					{
 						throw new ApplicationException("Unable to set display as primary");
 					}
+					foreach (IAttachedDisplay display in AttachedDisplay.All)
+					{
+						if (display.Name != mDisplay.Name)
+						{
+							Win32Display.DEVMODE moved = new Win32Display.DEVMODE();
+							moved.dmSize = (short)Marshal.SizeOf(moved);
+							moved.dmFields = Win32Display.DM_POSITION;
+							moved.u.dmPosition.x = display.Area.X - offset.X;
+							moved.u.dmPosition.y = display.Area.Y - offset.Y;
+							Win32Display.ChangeDisplaySettingsEx(display.Name, ref moved, IntPtr.Zero, Win32Display.CDS_UPDATEREGISTRY | Win32Display.CDS_NORESET, 0);
+						}
+					}
+					Win32Display.ResetAllDisplaySettings();
 				}
 			}
 
