@@ -201,6 +201,11 @@ namespace Matrox.PowerDesk.Tests
 					Assert.Equal(ZoomFilteringType.None, zoom.DestinationAttributes.FilteringType);
 					DeleteChoices("Zoom", "PanningStyle", "SourceRect", "Filtering");
 				}
+				// With DISPLAY2 made primary, the source display sits at (-1280,0).
+				AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY2")).Primary = true;
+				zoom.SourceAttributes.SourceRect = new Rectangle(-1180, 50, 320, 240);
+				Assert.True(Applier.Apply(zoom));
+				Assert.Equal(new Rectangle(-1180, 50, 320, 240), zoom.SourceAttributes.SourceRect);
 			}
 			finally
 			{

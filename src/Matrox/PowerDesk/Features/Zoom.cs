@@ -591,11 +591,9 @@ namespace Matrox.PowerDesk.Features
 								Point displayOrigin = display.Area.Location;
 								relativeSourceRect.Offset(-displayOrigin.X, -displayOrigin.Y);
 								mSetAttribs.SourceRect = relativeSourceRect;
-								// The relative rectangle is what gets saved in settings, but the
-								// getter returns a saved value as it is without adding the offset
-								// back. The saved form and the driver-read form therefore use
-								// different origins.
-								mNewSourceRect = relativeSourceRect;
+								// The desktop rectangle is what gets saved in settings, the form
+								// the getter returns a saved value in.
+								mNewSourceRect = value;
 								mSourceRectDirty = true;
 							}
 						}
