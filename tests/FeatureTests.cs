@@ -368,6 +368,7 @@ namespace Matrox.PowerDesk.Tests
 				adjuster.FineTunning = true;
 				adjuster.Move(TVAdjuster.AdjustItem.DownRight);
 				Assert.Equal(new Rectangle(2, 2, 706, 562), adjust.DisplayRect);
+				Assert.True(adjuster.ApplyChanges());
 				Assert.True(adjuster.Dirty);
 				Assert.True(adjuster.ApplyChanges(true));
 				Assert.False(adjuster.Dirty);

@@ -365,8 +365,7 @@ namespace Matrox.PowerDesk.Features {
 				}else {
 					mNewDisplayRect = mTVAdjust.DisplayRect;
 				}
-				// Only a successful apply with bOverrideDefault set commits New as the default; in
-				// all other cases this method returns false, even when the apply succeeded.
+				// Only a successful apply with bOverrideDefault set commits New as the default.
 				if (success && bOverrideDefault) {
 					if (mNewOverScan) {
 						mOldOverScan = mNewOverScan;
@@ -377,7 +376,7 @@ namespace Matrox.PowerDesk.Features {
 					return success;
 				}
 			}
-			return false;
+			return success;
 		}
 		/// <summary>
 		/// Resets the TV back to default (i.e. cancel changes since ApplyChanges
