@@ -112,6 +112,9 @@ namespace Matrox.PowerDesk.Tests
 			IFeature found = Feature.FromHandle(Adapter, zoom.Handle);
 			Assert.Equal(FeatureType.Zoom, found.Type);
 			Assert.Equal(new IOutput[] { o1 }, found.Destinations);
+			Hashtable byInstance = new Hashtable();
+			byInstance[new Feature.FeatureInstance(zoom)] = zoom;
+			Assert.Same(zoom, byInstance[new Feature.FeatureInstance(found)]);
 			Assert.Equal(new IFeature[] { zoom }, Feature.GetAllInstances(FeatureType.Zoom, Adapter));
 			Assert.Empty(Feature.GetAllActiveInstances(FeatureType.Zoom));
 

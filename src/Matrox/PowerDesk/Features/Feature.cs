@@ -941,8 +941,8 @@ namespace Matrox.PowerDesk.Features
             {
                 return (mType.GetHashCode()
                         + mAdapter.GetHashCode()
-                        + mSources.GetHashCode()
-                        + mDestinations.GetHashCode());
+                        + mSources.Length.GetHashCode()
+                        + mDestinations.Length.GetHashCode());
             }
 
             private FeatureType mType;
