@@ -65,6 +65,14 @@ namespace Matrox.PowerDesk.Escapes
 		}
 
 		/// <summary>
+		/// Makes the board answer that it lacks a feature type (FeatureType values), until Reset.
+		/// </summary>
+		public static void WithdrawFeature(int featureType)
+		{
+			Device.WithdrawFeature(featureType);
+		}
+
+		/// <summary>
 		/// Raises HardwareCapabilitiesChanged for a display.
 		/// </summary>
 		public static void QueueHardwareCapabilitiesChanged(string displayName)

@@ -184,6 +184,7 @@ namespace Matrox.PowerDesk.Escapes
 		private static ArrayList sFeatureOrder;
 		private static ArrayList[] sStacks;
 		private static uint sNextHandle;
+		private static ArrayList sWithdrawnFeatures;
 
 		static Device()
 		{
@@ -213,6 +214,7 @@ namespace Matrox.PowerDesk.Escapes
 				for (int i = 0; i < OutputCount; i++)
 					sStacks[i] = new ArrayList();
 				sNextHandle = 0x101;
+				sWithdrawnFeatures = new ArrayList();
 			}
 		}
 
@@ -265,6 +267,22 @@ namespace Matrox.PowerDesk.Escapes
 			lock (Sync)
 			{
 				sVideoRunning[output] = running;
+			}
+		}
+
+		internal static void WithdrawFeature(int type)
+		{
+			lock (Sync)
+			{
+				sWithdrawnFeatures.Add(type);
+			}
+		}
+
+		internal static bool FeatureWithdrawn(int type)
+		{
+			lock (Sync)
+			{
+				return sWithdrawnFeatures.Contains(type);
 			}
 		}
 

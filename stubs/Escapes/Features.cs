@@ -44,8 +44,8 @@ namespace Matrox.PowerDesk.Escapes
 	/// as destination); clone, DVD video and zoom (types 2, 3, 4) from output 0 to output 1 or
 	/// to output 2; the pixel zoom (type 5) on either monitor output (0 or 1); TV adjustment
 	/// (type 6) on the TV output (2); monitor adjustment (type 7) on the adjustable monitor
-	/// (output 0). Every type is supported on the board; under a given display setup, types 2,
-	/// 3 and 4 need an output reserved for features.
+	/// (output 0). Every type is supported on the board, unless the test panel withdraws it;
+	/// under a given display setup, types 2, 3 and 4 need an output reserved for features.
 	/// </remarks>
 	internal static class FeatureTypes
 	{
@@ -121,7 +121,7 @@ namespace Matrox.PowerDesk.Escapes
 
 		public static bool IsSupported(int type, DisplaySetup setup)
 		{
-			if (!IsType(type) || !DisplaySetup.IsSupported(setup))
+			if (!IsType(type) || !DisplaySetup.IsSupported(setup) || Device.FeatureWithdrawn(type))
 				return false;
 			return !IsDualHead(type) || setup.fOutputsReservedForFeatures != 0;
 		}
