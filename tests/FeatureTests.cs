@@ -426,6 +426,11 @@ namespace Matrox.PowerDesk.Tests
 				adjuster.Adjusting = false;
 			}
 			Assert.False(adjuster.Adjusting);
+
+			// A board without monitor adjustment gives no adjuster.
+			Board.WithdrawFeature((int)FeatureType.AdjustMonitor);
+			Assert.Throws<InvalidOperationException>(delegate() { new MonitorAdjuster(null, AttachedOutput.FromOutput(crt)); });
+			Machine.Reset();
 		}
 
 		[Fact]

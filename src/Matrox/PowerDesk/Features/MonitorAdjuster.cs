@@ -16,10 +16,11 @@ namespace Matrox.PowerDesk.Features
 
 			this.mSender = sender;
 			IPowerDeskCompatibleAdapter adapter = attachedOutput.PowerDeskCompatibleAdapter;
-			// When the adapter lacks support, mMonitorAdjust stays null and every member below
-			// throws NullReferenceException.
+			// An adapter that lacks support is refused here, so every member below has mMonitorAdjust.
 			if (MonitorAdjust.IsSupported (adapter) && (attachedOutput != null)) {
 				mMonitorAdjust = MonitorAdjustSingleton.GetInstance (adapter, attachedOutput);
+			} else {
+				throw new InvalidOperationException ("MonitorAdjust not supported");
 			}
 		}
 
