@@ -45,6 +45,9 @@ namespace Matrox.PowerDesk
             mStopEvent.Reset();
 
             mDriverEventThread = new Thread( new ThreadStart( this.DriverEventThreadMethod ) );
+            // The thread holds this object, so it must not hold the process when the owner
+            // drops the object without Dispose.
+            mDriverEventThread.IsBackground = true;
 
             mDriverEventThread.Start();
             // Blocks until the thread has mapped the driver event, so the kernel handle is filled
