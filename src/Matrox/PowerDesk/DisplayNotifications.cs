@@ -245,6 +245,7 @@ namespace Matrox.PowerDesk
             catch( Exception exception )
             {
                 DiagnosticLog.LogException( exception );
+                Applier.Done -= new ApplierEventHandler( this.NotifyChanges );
             }
         }
         
