@@ -55,11 +55,19 @@ public partial class DesktopAreaSelectionForm: System.Windows.Forms.Form
 			{
 				components.Dispose();
 			}
-			// These three Graphics objects exist only after the form has been shown. Disposing a
-			// form that was never shown fails here with a null reference.
-			graphicsScreen.Dispose();
-			graphicsDesktop.Dispose();
-			graphicsBuffer.Dispose();
+			// These three Graphics objects exist only after the form has been shown.
+			if (graphicsScreen != null)
+			{
+				graphicsScreen.Dispose();
+			}
+			if (graphicsDesktop != null)
+			{
+				graphicsDesktop.Dispose();
+			}
+			if (graphicsBuffer != null)
+			{
+				graphicsBuffer.Dispose();
+			}
 		}
 		base.Dispose(disposing);
 	}
