@@ -533,8 +533,8 @@ namespace Matrox.PowerDesk
 					mBackGroundImage.Width,
 					mBackGroundImage.Height,
 					mScreenDC,
-					mDisplayArea.X,
-					mDisplayArea.Y,
+					0,
+					0,
 					(int)Win32.TernaryRasterOp.SRCCOPY);
 				// Both HDCs must be released before these Graphics objects are used again; GDI+
 				// calls on a Graphics fail while its HDC is held.
