@@ -151,7 +151,7 @@ namespace Matrox.PowerDesk.DriverNotify
 
 			// Zero-size windows, e.g. minimized or hidden ones with an empty rectangle, are
 			// skipped.
-			if ( ! ( System.Drawing.Rectangle.FromLTRB ( windowRect.left, windowRect.top, windowRect.right, windowRect.bottom ).IsEmpty ) )
+			if ( windowRect.right > windowRect.left && windowRect.bottom > windowRect.top )
 			{
 				if ( IsClassNameValid ( hWnd ) )
 				{
