@@ -878,10 +878,9 @@ namespace Matrox.PowerDesk.Features
                     {
                         mDirty = false;
 
-                        // Reset builds the request for the feature's destinations, not for
-                        // mOutputs, so any later staging targets the whole combination.
+                        // Reset builds the request for mOutputs again, as the constructor does.
                         mSetAttribs = new SetCloneDestinationsAttributes(mClone.mFeature.Adapter.SafeDisplay.Name,
-                            (uint)mClone.mFeature.Handle, Feature.OutputCombination.FromOutputs(mClone.mFeature.Destinations));
+                            (uint)mClone.mFeature.Handle, Feature.OutputCombination.FromOutputs(mOutputs));
                     }
                     
                     private ICloneMultipleDestinationsAttributes ThisICloneMultipleDestinationsAttributes
