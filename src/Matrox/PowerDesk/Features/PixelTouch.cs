@@ -420,9 +420,7 @@ namespace Matrox.PowerDesk.Features {
 			
 			PixelTouchZoomType[] IPixelTouch.SupportedZoomTypes {
 				get {
-					// The gate checks Zoom support, not Type support, before reading the zoom
-					// types.
-					if (!this.ThisIPixelTouch.IsSupported (PixelTouchAttribute.Zoom)) {
+					if (!this.ThisIPixelTouch.IsSupported (PixelTouchAttribute.Type)) {
 						throw new InvalidOperationException ("SupportedZoomTypes not supported");
 					}
 
