@@ -346,7 +346,7 @@ namespace Matrox.PowerDesk
 					case 0x102B0525:
 					{
 						// Corona is identified by its product id; the other
-						// boards still use the 0xE0 mask with the product id.
+						// boards are told apart by the 0xF00 bits of the product id.
 						if(BoardInfo.ProductID == 0x1e)
 						{
 							return AdapterType.G400_CoronaII;
