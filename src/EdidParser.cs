@@ -254,10 +254,10 @@ public class EdidParser
 
 	private bool Search(byte[] sourceArray, int index, byte[] serchArray)
 	{
-		int i;
+		int i = index;
 		// Only the start position is tried: the pattern must sit at index and fit there. An empty
 		// pattern matches immediately.
-		for (i = index; i <= (sourceArray.Length - serchArray.Length); i++)
+		if (i <= (sourceArray.Length - serchArray.Length))
 		{
 			int j;
 			for (j = 0; j < serchArray.Length; j++)

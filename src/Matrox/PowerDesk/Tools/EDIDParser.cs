@@ -275,7 +275,8 @@ namespace Matrox.PowerDesk.Tools
 		/// </summary>
 		private bool MatchesSubArray(byte[] source, int sourceStartIndex, byte[] subArray)
 		{
-			for (int i = sourceStartIndex; i <= source.Length - subArray.Length; ++i)
+			int i = sourceStartIndex;
+			if (i <= source.Length - subArray.Length)
 			{
 				int j;
 				for (j = 0; j < subArray.Length; j++)
