@@ -25,7 +25,7 @@ public sealed class RemoteAdapterFactory
 				// The factory arguments wrap the instance arguments as their single element, so
 				// CreateAdapterInstance receives the inner array with the adapter at index 0.
 				factoryArgs[0] = instanceArgs;
-				IDvdMaxPath dvdMaxPath = (IDvdMaxPath)RemoteActivator.a(objectKey, factory, factoryArgs);
+				IDvdMaxPath dvdMaxPath = (IDvdMaxPath)RemoteActivator.Activate(objectKey, factory, factoryArgs);
 				return dvdMaxPath;
 				
 		}//CreateAdapter
@@ -67,7 +67,7 @@ public sealed class RemoteOutputFactory
 				instanceArgs[0] = adapter;
 				instanceArgs[1] = output;
 				factoryArgs[0] = instanceArgs;
-				IMonitorAdjust monitorAdjust = (IMonitorAdjust)RemoteActivator.a(objectKey, factory, factoryArgs);
+				IMonitorAdjust monitorAdjust = (IMonitorAdjust)RemoteActivator.Activate(objectKey, factory, factoryArgs);
 				return monitorAdjust;
 				
 		}//CreateOutput
