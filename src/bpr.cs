@@ -35,7 +35,7 @@ public sealed class RemoteAdapterFactory
 		/// </summary>
 		public static MarshalByRefObject CreateAdapterInstance(object[] args)
 		{
-			return (MarshalByRefObject)AdapterHost.a((IAdapter)args[0]);
+			return (MarshalByRefObject)AdapterHost.CreateDvdMaxPath((IAdapter)args[0]);
 		}//CreateAdapterInstance
 }//class RemoteAdapterFactory
 
