@@ -77,6 +77,6 @@ public sealed class RemoteOutputFactory
 		/// </summary>
 		public static MarshalByRefObject CreateOutputInstance(object[] args)
 		{
-			return (MarshalByRefObject)OutputHost.ate((IAdapter)args[0], (IOutput)args[1]);
+			return (MarshalByRefObject)OutputHost.CreateMonitorAdjust((IAdapter)args[0], (IOutput)args[1]);
 		}//CreateOutputInstance
 }//class RemoteOutputFactory
