@@ -16,7 +16,6 @@ public sealed class RemoteAdapterFactory
 				// The key is the interface type name followed by the adapter's ToString, so two
 				// adapters with the same string form map to the same shared object.
 				string key = typeof(IDvdMaxPath).ToString() + adapter.ToString();
-				string objectKey = key;
 				ObjectFactoryDelegate factory = new ObjectFactoryDelegate(RemoteAdapterFactory.CreateAdapterInstance);
 				object[] factoryArgs = new object[1];
 
@@ -25,7 +24,7 @@ public sealed class RemoteAdapterFactory
 				// The factory arguments wrap the instance arguments as their single element, so
 				// CreateAdapterInstance receives the inner array with the adapter at index 0.
 				factoryArgs[0] = instanceArgs;
-				IDvdMaxPath dvdMaxPath = (IDvdMaxPath)RemoteActivator.Activate(objectKey, factory, factoryArgs);
+				IDvdMaxPath dvdMaxPath = (IDvdMaxPath)RemoteActivator.Activate(key, factory, factoryArgs);
 				return dvdMaxPath;
 				
 		}//CreateAdapter
@@ -59,7 +58,6 @@ public sealed class RemoteOutputFactory
 				// With no separator between the parts, different adapter and output strings can
 				// join into the same key.
 				string key = typeof(IMonitorAdjust).ToString() + adapter.ToString() + output.ToString();
-				string objectKey = key;
 				ObjectFactoryDelegate factory = new ObjectFactoryDelegate(RemoteOutputFactory.CreateOutputInstance);
 				object[] factoryArgs = new object[1];
 
@@ -67,7 +65,7 @@ public sealed class RemoteOutputFactory
 				instanceArgs[0] = adapter;
 				instanceArgs[1] = output;
 				factoryArgs[0] = instanceArgs;
-				IMonitorAdjust monitorAdjust = (IMonitorAdjust)RemoteActivator.Activate(objectKey, factory, factoryArgs);
+				IMonitorAdjust monitorAdjust = (IMonitorAdjust)RemoteActivator.Activate(key, factory, factoryArgs);
 				return monitorAdjust;
 				
 		}//CreateOutput
