@@ -6,15 +6,15 @@ public class StaThreadRunner
 		// concurrent callers queue up behind it.
 		lock (typeof(StaThreadRunner))
 		{
-			System.Threading.Thread i = new System.Threading.Thread (threadStart);
+			System.Threading.Thread thread = new System.Threading.Thread (threadStart);
 		
 			// The apartment state must be set before Start; once the thread is running it can no
 			// longer be changed.
-			i.ApartmentState = System.Threading.ApartmentState.STA;
-			i.Start ();
+			thread.ApartmentState = System.Threading.ApartmentState.STA;
+			thread.Start ();
 			// Join blocks the caller until threadStart returns, so the call is synchronous even
 			// though it runs on another thread.
-			i.Join ();
+			thread.Join ();
 		}
 	}
 }
