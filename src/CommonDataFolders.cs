@@ -18,11 +18,11 @@ public class CommonDataFolders
 		
 		// GetDirectories matches by pattern, so the exact name is checked again before the folder
 		// is accepted.
-		foreach (DirectoryInfo i in commmonApplicationDataDirectory.GetDirectories("Matrox"))
+		foreach (DirectoryInfo dir in commmonApplicationDataDirectory.GetDirectories("Matrox"))
 		{
-			if (i.Name == "Matrox")
+			if (dir.Name == "Matrox")
 			{
-				targetDirectory = i;
+				targetDirectory = dir;
 
 				break;
 			}

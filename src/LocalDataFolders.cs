@@ -18,11 +18,11 @@ public class LocalDataFolders
 
 		// GetDirectories matches by pattern, so the exact name is checked again before the folder
 		// is accepted.
-		foreach (DirectoryInfo i in localApplicationDataDirectory.GetDirectories("Matrox"))
+		foreach (DirectoryInfo dir in localApplicationDataDirectory.GetDirectories("Matrox"))
 		{
-			if (i.Name == "Matrox")
+			if (dir.Name == "Matrox")
 			{
-				targetDirectory = i;
+				targetDirectory = dir;
 
 				break;
 			}
