@@ -23,7 +23,7 @@ namespace Matrox.PowerDesk
             }
             public override int GetHashCode()
             {
-                return (int)(GetType().GetHashCode());
+                return GetType().GetHashCode();
             }
 
             bool ICompletionTask.NeedsPrompting
@@ -65,7 +65,7 @@ namespace Matrox.PowerDesk
 
             public override int GetHashCode()
             {
-                return (int)(mDisplay.GetHashCode());
+                return mDisplay.GetHashCode();
             }
 
             bool ICompletionTask.NeedsPrompting
@@ -123,7 +123,7 @@ namespace Matrox.PowerDesk
 
             public override int GetHashCode()
             {
-                return (int)(mDisplay.GetHashCode() + mModeChange.GetHashCode());
+                return mDisplay.GetHashCode() + mModeChange.GetHashCode();
             }
 
             bool ICompletionTask.NeedsPrompting
@@ -253,7 +253,7 @@ namespace Matrox.PowerDesk
 
             public override int GetHashCode()
             {
-                return (int)(GetType().GetHashCode());
+                return GetType().GetHashCode();
             }
 
             bool ICompletionTask.NeedsPrompting
@@ -296,7 +296,7 @@ namespace Matrox.PowerDesk
             }
             public override int GetHashCode()
             {
-                return (int)(mDisplay.GetHashCode());
+                return mDisplay.GetHashCode();
             }
             bool ICompletionTask.NeedsPrompting
             {
@@ -350,7 +350,7 @@ namespace Matrox.PowerDesk
             }
             public override int GetHashCode()
             {
-                return (int)(mPosition.GetHashCode());
+                return mPosition.GetHashCode();
             }
             #region ICompletionTask implementation
             bool ICompletionTask.NeedsPrompting
@@ -390,7 +390,7 @@ namespace Matrox.PowerDesk
             }
             public override int GetHashCode()
             {
-                return (int)(mDisplay.GetHashCode());
+                return mDisplay.GetHashCode();
             }
             #region ICompletionTask implementation
             bool ICompletionTask.NeedsPrompting
@@ -444,7 +444,7 @@ namespace Matrox.PowerDesk
 
             public override int GetHashCode()
             {
-                return (int)(mDisplay.GetHashCode());
+                return mDisplay.GetHashCode();
             }
 
             #region ICompletionTask implementation
