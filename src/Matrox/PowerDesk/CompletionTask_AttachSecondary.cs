@@ -18,7 +18,7 @@ namespace Matrox.PowerDesk
 			: base( display, task )
 		{
 			// Task must indeed be a "RVS_SETUP_SECONDARY" task 
-			if ( task.lTaskID != 8 )
+			if ( task.lTaskID != (int)CompletionTaskId.AttachSiblingsDisplays )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"attach secondary display\" task.", "task" );
 			}
@@ -28,7 +28,7 @@ namespace Matrox.PowerDesk
 			: base( displayName, task )
 		{
 			// Task must indeed be a "RVS_SETUP_SECONDARY" task 
-			if ( task.lTaskID != 8 )
+			if ( task.lTaskID != (int)CompletionTaskId.AttachSiblingsDisplays )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"attach secondary display\" task.", "task" );
 			}

@@ -18,7 +18,7 @@ namespace Matrox.PowerDesk
 			: base( display, task )
 		{
 			// Task must indeed be a "reset display" task 
-			if ( task.lTaskID != 1 )
+			if ( task.lTaskID != (int)CompletionTaskId.ResetDisplay )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"reset display\" task.", "task" );
 			}
@@ -28,7 +28,7 @@ namespace Matrox.PowerDesk
 			: base( displayName, task )
 		{
 			// Task must indeed be a "reset display" task 
-			if ( task.lTaskID != 1 )
+			if ( task.lTaskID != (int)CompletionTaskId.ResetDisplay )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"reset display\" task.", "task" );
 			}

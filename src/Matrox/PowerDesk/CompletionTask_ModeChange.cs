@@ -25,7 +25,7 @@ namespace Matrox.PowerDesk
 			: base( display, task )
 		{
 			// Task must indeed be a "display mode change" task 
-			if ( task.lTaskID != 2 )
+			if ( task.lTaskID != (int)CompletionTaskId.ModeChange )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"display mode change\" task.", "task" );
 			}
@@ -42,7 +42,7 @@ namespace Matrox.PowerDesk
 			: base( displayName, task )
 		{
 			// Task must indeed be a "display mode change" task 
-			if ( task.lTaskID != 2 )
+			if ( task.lTaskID != (int)CompletionTaskId.ModeChange )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"display mode change\" task.", "task" );
 			}

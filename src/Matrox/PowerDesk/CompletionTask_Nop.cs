@@ -16,7 +16,7 @@ namespace Matrox.PowerDesk
 			: base( display, task )
 		{
 			// Task must indeed be a "no-op" task 
-			if ( task.lTaskID != 0 )
+			if ( task.lTaskID != (int)CompletionTaskId.Nop )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"no-op\" task.", "task" );
 			}
@@ -26,7 +26,7 @@ namespace Matrox.PowerDesk
 			: base( displayName, task )
 		{
 			// Task must indeed be a "no-op" task 
-			if ( task.lTaskID != 0 )
+			if ( task.lTaskID != (int)CompletionTaskId.Nop )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"no-op\" task.", "task" );
 			}

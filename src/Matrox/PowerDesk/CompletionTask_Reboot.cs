@@ -18,7 +18,7 @@ namespace Matrox.PowerDesk
 			: base( display, task )
 		{
 			// Task must indeed be a "reboot" task 
-			if ( task.lTaskID != 5 )
+			if ( task.lTaskID != (int)CompletionTaskId.Reboot )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"reboot\" task.", "task" );
 			}
@@ -28,7 +28,7 @@ namespace Matrox.PowerDesk
 			: base( displayName, task )
 		{
 			// Task must indeed be a "reboot" task 
-			if ( task.lTaskID != 5 )
+			if ( task.lTaskID != (int)CompletionTaskId.Reboot )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"reboot\" task.", "task" );
 			}

@@ -18,7 +18,7 @@ namespace Matrox.PowerDesk
 			: base( display, task )
 		{
 			// Task must indeed be a "rebuildModeList" task 
-			if ( task.lTaskID != 3 )
+			if ( task.lTaskID != (int)CompletionTaskId.RebuildModeList )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"rebuild mode list\" task.", "task" );
 			}
@@ -28,7 +28,7 @@ namespace Matrox.PowerDesk
 			: base( displayName, task )
 		{
 			// Task must indeed be a "rebuildModeList" task 
-			if ( task.lTaskID != 3 )
+			if ( task.lTaskID != (int)CompletionTaskId.RebuildModeList )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"rebuild mode list\" task.", "task" );
 			}

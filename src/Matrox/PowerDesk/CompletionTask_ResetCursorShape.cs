@@ -18,7 +18,7 @@ namespace Matrox.PowerDesk
 			: base( display, task )
 		{
 			// Task must indeed be a "resetCursorShape" task 
-			if ( task.lTaskID != 4 )
+			if ( task.lTaskID != (int)CompletionTaskId.ResetCursorShape )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"Reset Cursor Shape\" task.", "task" );
 			}
@@ -28,7 +28,7 @@ namespace Matrox.PowerDesk
 			: base( displayName, task )
 		{
 			// Task must indeed be a "resetCursorShape" task 
-			if ( task.lTaskID != 4 )
+			if ( task.lTaskID != (int)CompletionTaskId.ResetCursorShape )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"Reset Cursor Shape\" task.", "task" );
 			}

@@ -18,7 +18,7 @@ namespace Matrox.PowerDesk
 			: base( display, task )
 		{
 			// Task must indeed be a "setCursorPosition" task 
-			if ( task.lTaskID != 6 )
+			if ( task.lTaskID != (int)CompletionTaskId.SetCursorPosition )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"Set Cursor Position\" task.", "task" );
 			}
@@ -28,7 +28,7 @@ namespace Matrox.PowerDesk
 			: base( displayName, task )
 		{
 			// Task must indeed be a "setCursorPosition" task 
-			if ( task.lTaskID != 6 )
+			if ( task.lTaskID != (int)CompletionTaskId.SetCursorPosition )
 			{
 				throw new ArgumentException( "Task ID does not denote a \"Set Cursor Position\" task.", "task" );
 			}
