@@ -343,7 +343,7 @@ namespace Matrox.PowerDesk.Devices
                 // Registry settings count as usable only if the call succeeds and both width and
                 // height are flagged and positive. Any failure falls through to the defaults
                 // below.
-                if (Win32Display.EnumDisplaySettingsEx(Info.DeviceName, Win32Display.ENUM_FLAGS.REGISTRY_SETTINGS, ref lDevMode, (int)0) == false ||
+                if (Win32Display.EnumDisplaySettingsEx(Info.DeviceName, Win32Display.ENUM_FLAGS.REGISTRY_SETTINGS, ref lDevMode, 0) == false ||
                     (lDevMode.dmFields & Win32Display.DM_PELSWIDTH) != Win32Display.DM_PELSWIDTH ||
                     (lDevMode.dmFields & Win32Display.DM_PELSHEIGHT) != Win32Display.DM_PELSHEIGHT ||
                     ((lDevMode.dmFields & Win32Display.DM_PELSWIDTH) == Win32Display.DM_PELSWIDTH && lDevMode.dmPelsWidth <= 0) ||
@@ -408,7 +408,7 @@ namespace Matrox.PowerDesk.Devices
                 // if already attached to the desktop, return with the current coordinates
                 if (Info.AttachedToDesktop)
                 {
-                    IAttachedDisplay attdisp = (IAttachedDisplay)AttachedDisplay.FromDisplay(this);
+                    IAttachedDisplay attdisp = AttachedDisplay.FromDisplay(this);
                     position.X = attdisp.Area.X;
                     position.Y = attdisp.Area.Y;
                     return position;
@@ -421,7 +421,7 @@ namespace Matrox.PowerDesk.Devices
                 lDevMode.dmSize = (short)Marshal.SizeOf(lDevMode);
                 // Saved coordinates are tried only when the registry mode actually carries a
                 // position field.
-                if (Win32Display.EnumDisplaySettingsEx(Info.DeviceName, Win32Display.ENUM_FLAGS.REGISTRY_SETTINGS, ref lDevMode, (int)0) == true &&
+                if (Win32Display.EnumDisplaySettingsEx(Info.DeviceName, Win32Display.ENUM_FLAGS.REGISTRY_SETTINGS, ref lDevMode, 0) == true &&
                     (lDevMode.dmFields & Win32Display.DM_POSITION) == Win32Display.DM_POSITION)
                 {
                     registryCoordsValid = true;
@@ -501,7 +501,7 @@ namespace Matrox.PowerDesk.Devices
             {
                 get
                 {
-                    return (IDisplay)this;
+                    return this;
                 }
             }
             
@@ -671,8 +671,7 @@ namespace Matrox.PowerDesk.Devices
                             string lAdapterID = GetAdapterUniqueId(deviceKey);
                             if (sAdapterDisplayIndexes[lAdapterID] != null)
                             {
-                                int temp = (int)sAdapterDisplayIndexes[lAdapterID];
-                                adapterIndex = temp + 1;
+                                adapterIndex = (int)sAdapterDisplayIndexes[lAdapterID] + 1;
                             }
                             else
                             {
@@ -721,7 +720,7 @@ namespace Matrox.PowerDesk.Devices
             int enumIdx = 0;
             int desktopIdx = 0;
 
-            while (Win32Display.EnumDisplayDevices((string)null, enumIdx, ref lDisplay, 0))
+            while (Win32Display.EnumDisplayDevices(null, enumIdx, ref lDisplay, 0))
             {
                 // Devices with state bit 8 set are skipped, and such devices use neither an
                 // enumeration index nor a desktop index.
@@ -753,7 +752,7 @@ namespace Matrox.PowerDesk.Devices
 
             int enumIdx = 0;
 
-            while (Win32Display.EnumDisplayDevices((string)null, enumIdx, ref lDisplay, 0))
+            while (Win32Display.EnumDisplayDevices(null, enumIdx, ref lDisplay, 0))
             {
                 if ((lDisplay.StateFlags & 8) == 0)
                 {
@@ -1088,7 +1087,7 @@ namespace Matrox.PowerDesk.Devices
             {
                 get
                 {
-                    return (IMatroxAdapter)this;
+                    return this;
                 }
             }
         };
@@ -1342,7 +1341,7 @@ namespace Matrox.PowerDesk.Devices
             {
                 get
                 {
-                    return (IMatroxAttachedAdapter)this;
+                    return this;
                 }
             }
 
