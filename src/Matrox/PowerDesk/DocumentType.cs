@@ -39,16 +39,16 @@ namespace Matrox.PowerDesk
 				}
 
 				// The extension key's default value names the class whose shell\open\command
-				// decides the result. A missing extension key leaves key1 null; the resulting
+				// decides the result. A missing extension key leaves extensionKey null; the resulting
 				// exception is logged below and false is returned.
-				RegistryKey key1 = Registry.ClassesRoot.OpenSubKey(extension);
-				string key = (string) key1.GetValue(null);
-				key1.Close();
+				RegistryKey extensionKey = Registry.ClassesRoot.OpenSubKey(extension);
+				string className = (string) extensionKey.GetValue(null);
+				extensionKey.Close();
 
-				RegistryKey subKey1 = Registry.ClassesRoot.OpenSubKey(key + "\\shell\\open\\command");
-				result = (subKey1 != null);
+				RegistryKey commandKey = Registry.ClassesRoot.OpenSubKey(className + "\\shell\\open\\command");
+				result = (commandKey != null);
 				if (result)
-					subKey1.Close();
+					commandKey.Close();
 			}
 			catch (Exception ex)
 			{
