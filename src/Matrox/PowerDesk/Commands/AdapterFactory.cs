@@ -126,7 +126,7 @@ namespace Matrox.PowerDesk.Commands
 		{
 			// The casts throw InvalidCastException unless the argument also implements
 			// IDeviceAdapter. The display check runs only when the first check passes.
-			return AdapterProvider.a( (IDeviceAdapter)adapter ) && HasAttachedDisplay( (IDeviceAdapter)adapter );
+			return AdapterProvider.IsValid( (IDeviceAdapter)adapter ) && HasAttachedDisplay( (IDeviceAdapter)adapter );
 		}
 		internal static void EnsureValid( IAttachedDisplayList adapter )
 		{
