@@ -144,7 +144,7 @@ namespace Matrox.PowerDesk.Commands
 		public static IAttachedDisplayList[] GetAttachedAdapters()
 		{
 			System.Collections.ArrayList alist = new System.Collections.ArrayList();
-			foreach( IDeviceAdapter eachAdapter in AdapterProvider.a() )
+			foreach( IDeviceAdapter eachAdapter in AdapterProvider.GetAdapters() )
 			{
 				bool isAttached = false;
 				foreach( IDesktopDevice eachDisplay in eachAdapter.Displays )
