@@ -106,7 +106,7 @@ namespace Matrox.PowerDesk.Commands
 					{
 						if ( each.AttachedToDesktop )
 						{
-							alist.Add( DisplayProvider.a( each ) );
+							alist.Add( DisplayProvider.CreateAttached( each ) );
 						}
 					}
 					return (IDesktopDisplay[])alist.ToArray( typeof(IDesktopDisplay) );
