@@ -18,10 +18,10 @@ public interface IDesktopDevice
 
 	bool AttachToDesktop();
 	/// <summary>
-	/// A mode of type B is taken in these overloads, while AvailableModes returns DisplayMode.
+	/// A mode of type ModeChange is taken in these overloads, while AvailableModes returns DisplayMode.
 	/// </summary>
-	bool AttachToDesktop(B mode);
-	bool AttachToDesktop(B mode, System.Drawing.Point position);
+	bool AttachToDesktop(ModeChange mode);
+	bool AttachToDesktop(ModeChange mode, System.Drawing.Point position);
 
 	/// <summary>
 	/// Call this before reading AvailableModes if the hardware or settings have changed.
@@ -51,9 +51,9 @@ public interface IDesktopDisplay : IDesktopDevice
 	/// TestMode checks a mode without applying it; ChangeModeInRegistry only stores it for a later
 	/// apply.
 	/// </summary>
-	bool TestMode(B mode);
-	bool ChangeMode(B mode);
-	bool ChangeModeInRegistry(B mode);
+	bool TestMode(ModeChange mode);
+	bool ChangeMode(ModeChange mode);
+	bool ChangeModeInRegistry(ModeChange mode);
 
 	bool ReEnable();
 	void Detach();
