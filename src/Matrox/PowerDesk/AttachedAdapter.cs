@@ -551,7 +551,7 @@ namespace Matrox.PowerDesk
 			if ((bitmask & 2) == 2)
 				arrayList.Add(AdapterFeature.TVTuner);
 
-			AdapterFeature[] result = new AdapterFeature[(uint)arrayList.Count];
+			AdapterFeature[] result = new AdapterFeature[arrayList.Count];
 			for (int i=0; i<arrayList.Count; i++) 
 			{
 				result[i]=(AdapterFeature)arrayList[i];
