@@ -81,13 +81,13 @@ namespace Matrox.PowerDesk.Tests
 			int flags, granted;
 			int reboots = Machine.StubGetExitWindowsRequest(out flags, out granted);
 
-			Board.QueueCompletionTask(@"\\.\DISPLAY2", Board.CompletionTask(6, 1, 0, 0, 0, 0, 30, 40));
+			Board.QueueCompletionTask(@"\\.\DISPLAY2", Board.CompletionTask((int)CompletionTaskId.SetCursorPosition, 1, 0, 0, 0, 0, 30, 40));
 			Machine.WaitFor(() => Cursor() == new Point(1310, 40), "the cursor placed on DISPLAY2");
-			Board.QueueCompletionTask(@"\\.\DISPLAY2", Board.CompletionTask(2, 1, 800, 600, 16, 60, 0, 0));
+			Board.QueueCompletionTask(@"\\.\DISPLAY2", Board.CompletionTask((int)CompletionTaskId.ModeChange, 1, 800, 600, 16, 60, 0, 0));
 			IAttachedDisplay second = AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY2"));
 			Machine.WaitFor(() => second.Mode.Size == new Size(800, 600), "the mode change");
 			Assert.Equal(16, second.Mode.PixelDepth);
-			Board.QueueCompletionTask(@"\\.\DISPLAY1", Board.CompletionTask(5, 0, 0, 0, 0, 0, 0, 0));
+			Board.QueueCompletionTask(@"\\.\DISPLAY1", Board.CompletionTask((int)CompletionTaskId.Reboot, 0, 0, 0, 0, 0, 0, 0));
 			Machine.WaitFor(() => Machine.StubGetExitWindowsRequest(out flags, out granted) == reboots + 1, "the restart request");
 			Machine.Reset();
 		}

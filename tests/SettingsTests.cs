@@ -213,7 +213,7 @@ namespace Matrox.PowerDesk.Tests
 
 			int flags, granted;
 			Assert.Equal(reboots + 1, Machine.StubGetExitWindowsRequest(out flags, out granted));
-			Assert.Equal(2 | 16, flags);
+			Assert.Equal((int)Win32System.ExitWindowsType.Reboot | (int)Win32System.ExitWindowsOverride.ForceIfHung, flags);
 			Assert.Equal(1, granted);
 			Assert.True(File.Exists(PostRebootFile));
 
@@ -263,20 +263,20 @@ namespace Matrox.PowerDesk.Tests
 			Machine.Reset();
 			IDisplay first = PowerDeskCompatibleDisplay.All[0];
 
-			ICompletionTask change = CompletionTask.FromDriverData(first, Board.CompletionTask(2, 1, 1024, 768, 16, 60, 0, 0));
+			ICompletionTask change = CompletionTask.FromDriverData(first, Board.CompletionTask((int)CompletionTaskId.ModeChange, 1, 1024, 768, 16, 60, 0, 0));
 			Assert.True(change.NeedsPrompting);
 			Assert.Equal("Change the mode of display 1 to 1024 x 768, 16 bits per pixel", change.Description);
 			Assert.Equal("Change the mode of display 1 to 75 Hz",
-				CompletionTask.FromDriverData(first, Board.CompletionTask(2, 1, 1280, 1024, 32, 75, 0, 0)).Description);
-			Assert.False(CompletionTask.FromDriverData(first, Board.CompletionTask(6, 0, 0, 0, 0, 0, 1, 1)).NeedsPrompting);
-			Assert.True(CompletionTask.FromDriverData(first, Board.CompletionTask(5, 0, 0, 0, 0, 0, 0, 0)).Reboots);
-			foreach (int id in new int[] { 0, 1, 3, 4, 8 })
+				CompletionTask.FromDriverData(first, Board.CompletionTask((int)CompletionTaskId.ModeChange, 1, 1280, 1024, 32, 75, 0, 0)).Description);
+			Assert.False(CompletionTask.FromDriverData(first, Board.CompletionTask((int)CompletionTaskId.SetCursorPosition, 0, 0, 0, 0, 0, 1, 1)).NeedsPrompting);
+			Assert.True(CompletionTask.FromDriverData(first, Board.CompletionTask((int)CompletionTaskId.Reboot, 0, 0, 0, 0, 0, 0, 0)).Reboots);
+			foreach (int id in new int[] { (int)CompletionTaskId.Nop, (int)CompletionTaskId.ResetDisplay, (int)CompletionTaskId.RebuildModeList, (int)CompletionTaskId.ResetCursorShape, (int)CompletionTaskId.AttachSiblingsDisplays })
 			{
 				Assert.False(CompletionTask.FromDriverData(first, Board.CompletionTask(id, 0, 0, 0, 0, 0, 0, 0)).Reboots);
 			}
 
 			// Output 2 shows no desktop, an unknown id has no task.
-			Assert.Throws<ApplicationException>(delegate() { CompletionTask.FromDriverData(first, Board.CompletionTask(2, 2, 800, 600, 32, 60, 0, 0)); });
+			Assert.Throws<ApplicationException>(delegate() { CompletionTask.FromDriverData(first, Board.CompletionTask((int)CompletionTaskId.ModeChange, 2, 800, 600, 32, 60, 0, 0)); });
 			Assert.Throws<ArgumentException>(delegate() { CompletionTask.FromDriverData(first, Board.CompletionTask(7, 0, 0, 0, 0, 0, 0, 0)); });
 			Assert.Throws<ArgumentNullException>(delegate() { CompletionTask.FromDriverData(first, (gcDrvCompletionTask[])null); });
 		}
@@ -287,22 +287,22 @@ namespace Matrox.PowerDesk.Tests
 			Machine.Reset();
 			IDisplay second = PowerDeskCompatibleDisplay.All[1];
 
-			Assert.True(CompletionTask.FromDriverData(second, Board.CompletionTask(6, 1, 0, 0, 0, 0, 100, 50)).Execute());
+			Assert.True(CompletionTask.FromDriverData(second, Board.CompletionTask((int)CompletionTaskId.SetCursorPosition, 1, 0, 0, 0, 0, 100, 50)).Execute());
 			Win32.POINTL cursor;
 			Win32Windows.GetCursorPos(out cursor);
 			Assert.Equal(new Point(1380, 50), new Point(cursor.x, cursor.y));
 
 			// No 85 Hz at 1600x1200: the mode is set without the refresh rate.
-			Assert.True(CompletionTask.FromDriverData(second, Board.CompletionTask(2, 1, 1600, 1200, 16, 85, 0, 0)).Execute());
+			Assert.True(CompletionTask.FromDriverData(second, Board.CompletionTask((int)CompletionTaskId.ModeChange, 1, 1600, 1200, 16, 85, 0, 0)).Execute());
 			Mode mode = AttachedDisplay.FromDisplay(second).Mode;
 			Assert.Equal(new Size(1600, 1200), mode.Size);
 			Assert.Equal(16, mode.PixelDepth);
-			Assert.True(CompletionTask.FromDriverData(second, Board.CompletionTask(1, 0, 0, 0, 0, 0, 0, 0)).Execute());
+			Assert.True(CompletionTask.FromDriverData(second, Board.CompletionTask((int)CompletionTaskId.ResetDisplay, 0, 0, 0, 0, 0, 0, 0)).Execute());
 			Assert.Equal(new Size(1600, 1200), AttachedDisplay.FromDisplay(second).Mode.Size);
-			Assert.True(CompletionTask.FromDriverData(second, Board.CompletionTask(3, 1, 0, 0, 0, 0, 0, 0)).Execute());
+			Assert.True(CompletionTask.FromDriverData(second, Board.CompletionTask((int)CompletionTaskId.RebuildModeList, 1, 0, 0, 0, 0, 0, 0)).Execute());
 
 			// The siblings of the display are attached to the desktop.
-			Assert.True(CompletionTask.FromDriverData(PowerDeskCompatibleDisplay.All[0], Board.CompletionTask(8, 0, 0, 0, 0, 0, 0, 0)).Execute());
+			Assert.True(CompletionTask.FromDriverData(PowerDeskCompatibleDisplay.All[0], Board.CompletionTask((int)CompletionTaskId.AttachSiblingsDisplays, 0, 0, 0, 0, 0, 0, 0)).Execute());
 			Assert.True(Display.FromName(@"\\.\DISPLAY3").AttachedToDesktop);
 			Machine.Reset();
 		}
