@@ -724,7 +724,7 @@ namespace Matrox.PowerDesk.Devices
             {
                 // Devices with state bit 8 set are skipped, and such devices use neither an
                 // enumeration index nor a desktop index.
-                if ((lDisplay.StateFlags & 8) == 0)
+                if ((lDisplay.StateFlags & Win32Display.DISPLAY_DEVICE_FLAGS.MIRRORING_DRIVER) == 0)
                 {
                     IDisplay ldisp = new IDisplayImpl(lDisplay.DeviceKey);
                     DisplayInfo di = new DisplayInfo();
@@ -735,7 +735,7 @@ namespace Matrox.PowerDesk.Devices
                     // EnumIndex.
                     di.DesktopIndex = desktopIdx;
                     // Bit 1 of StateFlags is taken as the attached state.
-                    di.AttachedToDesktop = (lDisplay.StateFlags & 1) == 1;
+                    di.AttachedToDesktop = (lDisplay.StateFlags & Win32Display.DISPLAY_DEVICE_FLAGS.ATTACHED_TO_DESKTOP) == Win32Display.DISPLAY_DEVICE_FLAGS.ATTACHED_TO_DESKTOP;
                     sDisplayInfo[ldisp] = di;
                     sDisplayList.Add(ldisp);
                     desktopIdx++;
@@ -754,7 +754,7 @@ namespace Matrox.PowerDesk.Devices
 
             while (Win32Display.EnumDisplayDevices(null, enumIdx, ref lDisplay, 0))
             {
-                if ((lDisplay.StateFlags & 8) == 0)
+                if ((lDisplay.StateFlags & Win32Display.DISPLAY_DEVICE_FLAGS.MIRRORING_DRIVER) == 0)
                 {
                     // Matching is done by device key, so only entries built at startup are
                     // updated.
@@ -762,7 +762,7 @@ namespace Matrox.PowerDesk.Devices
                     {
                         if (di.DeviceKey == lDisplay.DeviceKey)
                         {
-                            di.AttachedToDesktop = (lDisplay.StateFlags & 1) == 1;
+                            di.AttachedToDesktop = (lDisplay.StateFlags & Win32Display.DISPLAY_DEVICE_FLAGS.ATTACHED_TO_DESKTOP) == Win32Display.DISPLAY_DEVICE_FLAGS.ATTACHED_TO_DESKTOP;
                         }
                     }
                 }
