@@ -58,11 +58,11 @@ namespace Matrox.PowerDesk
 
 				long freq = 0;
 				QueryPerformanceFrequency( ref freq );
-				double frequency = (double)freq;
+				double frequency = freq;
 
 				// Elapsed seconds with six decimals. 2,500,000 ticks at a 10,000,000 Hz frequency
 				// gives "0.250000".
-				string results = string.Format("{0:f6}", ((long)(time)-(long)(mCurrentNode.Tag))/frequency );
+				string results = string.Format("{0:f6}", (time-(long)(mCurrentNode.Tag))/frequency );
 				mCurrentNode.Text = mCurrentNode.Text + " [" + results + "]";
 
 				mCurrentNode = mCurrentNode.Parent;
@@ -71,7 +71,7 @@ namespace Matrox.PowerDesk
 				// over and has to be reported. So double gravity!
 				if( mCurrentNode == mRootNode )
 				{
-					results = string.Format("{0:f6}", ((long)(time)-(long)(mCurrentNode.Tag))/frequency );
+					results = string.Format("{0:f6}", (time-(long)(mCurrentNode.Tag))/frequency );
 					mCurrentNode.Text = "Profiler [" + results + "]";
 				}
 			}
