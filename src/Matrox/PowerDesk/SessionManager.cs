@@ -29,17 +29,17 @@ namespace Matrox.PowerDesk
 		{
 			IPixelTouch[]	pixelTouches = PixelTouchSingleton.GetAllActiveInstances();
 
-			foreach(IPixelTouch p1 in pixelTouches) {
-				if (p1.Active) {
-					p1.Active = false;
+			foreach(IPixelTouch pixelTouch in pixelTouches) {
+				if (pixelTouch.Active) {
+					pixelTouch.Active = false;
 				}
 			}
 
 			IZoomDualHead[]	zoomDualHeads = ZoomDualHeadSingleton.GetAllActiveInstances();
 
-			foreach(IZoomDualHead p2 in zoomDualHeads) {
-				if (p2.Active) {
-					p2.Active = false;
+			foreach(IZoomDualHead zoomDualHead in zoomDualHeads) {
+				if (zoomDualHead.Active) {
+					zoomDualHead.Active = false;
 				}
 			}
 
