@@ -210,7 +210,7 @@ namespace Matrox.PowerDesk.Devices
 				{
 					Notifications.Notify(
 						ChangeNotification
-						,(IOutput)mOutput
+						,mOutput
 						,new object[] {sender}
 					);
 				}

@@ -253,7 +253,7 @@ namespace Matrox.PowerDesk.Devices
 					};
 					GetAdapterAttributes getAttribs = new GetAdapterAttributes( mAdapter.SafeDisplay.Name, attribs );
 
-					return (DesktopMode)DesktopModeConverter.FromDisplaySetup(getAttribs.SelectedDisplaySetup);
+					return DesktopModeConverter.FromDisplaySetup(getAttribs.SelectedDisplaySetup);
 				}
 				set
 				{
@@ -272,7 +272,7 @@ namespace Matrox.PowerDesk.Devices
 
 					// This writes the same SelectedDisplaySetup field as the DisplaySetup
 					// property. Whichever of the two setters runs last before Apply wins.
-					mSetAttribs.SelectedDisplaySetup = (DisplaySetup)(DesktopModeConverter.FromDesktopMode((DesktopMode)value));
+					mSetAttribs.SelectedDisplaySetup = DesktopModeConverter.FromDesktopMode(value);
 					mDirty = true;
 				}
 			}
