@@ -6,16 +6,13 @@ public class DiagnosticLog
 	/// </summary>
 	public static void WriteLog(string message)
 	{
-		string msg;
-
 		object[] parts = new object[5];
 		parts[0] = System.Environment.NewLine;
 		parts[1] = "[";
 		parts[2] = System.DateTime.Now;
 		parts[3] = "] ";
 		parts[4] = message;
-		msg = string.Concat(parts);
-		System.Diagnostics.Trace.WriteLine(msg);
+		System.Diagnostics.Trace.WriteLine(string.Concat(parts));
 		return;
 	}
 
@@ -25,7 +22,6 @@ public class DiagnosticLog
 		bool mode = false, verbose = false;
 		Microsoft.Win32.RegistryKey userKey, computerKey;
 		object data;
-		int value;
 
 		object[] parts = new object[5];
 		parts[0] = "[";
@@ -62,8 +58,7 @@ public class DiagnosticLog
 			{
 				try
 				{
-					value = (int) computerKey.GetValue("Log.Verbose", 0);
-					verbose = !(value == 0);
+					verbose = !((int) computerKey.GetValue("Log.Verbose", 0) == 0);
 				}
 				catch
 				{
