@@ -26,22 +26,22 @@ namespace Matrox.PowerDesk.Tasks
 			
 						if ((processedCount == null) || ((int) requestCount > (int) processedCount))
 						{
-							object	primaryDisplayMode = null;
+							object	taskValue = null;
 
-							primaryDisplayMode = setupTasksKey.GetValue(AttachPrimaryDisplaysName);
-							if (primaryDisplayMode != null)
+							taskValue = setupTasksKey.GetValue(AttachPrimaryDisplaysName);
+							if (taskValue != null)
 							{
-								AttachPrimaryDisplays((int) primaryDisplayMode);
+								AttachPrimaryDisplays((int) taskValue);
 							}
-							primaryDisplayMode = setupTasksKey.GetValue(AttachSecondaryDisplaysName);
-							if (primaryDisplayMode != null)
+							taskValue = setupTasksKey.GetValue(AttachSecondaryDisplaysName);
+							if (taskValue != null)
 							{
-								AttachSecondaryDisplays((int) primaryDisplayMode);
+								AttachSecondaryDisplays((int) taskValue);
 							}
-							primaryDisplayMode = setupTasksKey.GetValue(EnableMergeName);
-							if (primaryDisplayMode != null)
+							taskValue = setupTasksKey.GetValue(EnableMergeName);
+							if (taskValue != null)
 							{
-								EnableMerge((int) primaryDisplayMode);
+								EnableMerge((int) taskValue);
 							}
 							UserSharedSettings.GetSettingsEditor().SetSetting("SetupTasksProcessedCount", requestCount);
 						}
