@@ -390,10 +390,9 @@ internal interface IDVDMax
    Matrox.PowerDesk.Devices.IAttachedOutput[] Sources { get; }
    Matrox.PowerDesk.Devices.IOutput[] Destinations { get; }
    /// <summary>
-   /// The parameter is named sources but takes a single output. Use GetMultipleSourcesAttributes
-   /// for an array.
+   /// The parameter takes a single output. Use GetMultipleSourcesAttributes for an array.
    /// </summary>
-   IDVDMaxSourceAttributes GetSourceAttributes(Matrox.PowerDesk.Devices.IAttachedOutput sources);
+   IDVDMaxSourceAttributes GetSourceAttributes(Matrox.PowerDesk.Devices.IAttachedOutput source);
    IDVDMaxMultipleSourcesAttributes GetMultipleSourcesAttributes(Matrox.PowerDesk.Devices.IAttachedOutput[] sources);
    IDVDMaxDestinationAttributes GetDestinationAttributes(Matrox.PowerDesk.Devices.IOutput destination);
    IDVDMaxMultipleDestinationsAttributes GetMultipleDestinationsAttributes(Matrox.PowerDesk.Devices.IOutput[] destinations);
@@ -462,7 +461,7 @@ internal interface IZoom
    Matrox.PowerDesk.Devices.IPowerDeskCompatibleAdapter Adapter { get; }
    Matrox.PowerDesk.Devices.IAttachedOutput[] Sources { get; }
    Matrox.PowerDesk.Devices.IOutput[] Destinations { get; }
-   IZoomSourceAttributes GetSourceAttributes(Matrox.PowerDesk.Devices.IAttachedOutput sources);
+   IZoomSourceAttributes GetSourceAttributes(Matrox.PowerDesk.Devices.IAttachedOutput source);
    IZoomMultipleSourcesAttributes GetMultipleSourcesAttributes(Matrox.PowerDesk.Devices.IAttachedOutput[] sources);
    IZoomDestinationAttributes GetDestinationAttributes(Matrox.PowerDesk.Devices.IOutput destination);
    IZoomMultipleDestinationsAttributes GetMultipleDestinationsAttributes(Matrox.PowerDesk.Devices.IOutput[] destinations);
