@@ -458,7 +458,7 @@ namespace Matrox.PowerDesk.Win32Wrapper
             // privileges are added to it.
             tkp.PrivilegeCount = 1;  // one privilege to set    
             tkp.Privilege.Attributes = Win32Kernel.SE_PRIVILEGE_ENABLED;
-            Win32Kernel.AdjustTokenPrivileges(hToken, 0, ref tkp, 0, IntPtr.Zero, IntPtr.Zero);
+            Win32Kernel.AdjustTokenPrivileges(hToken, Win32.FALSE, ref tkp, 0, IntPtr.Zero, IntPtr.Zero);
             Win32Kernel.CloseHandle(hToken);
 
             // The second argument is the shutdown reason, passed as zero.
