@@ -149,7 +149,7 @@ namespace Matrox.PowerDesk
                     bool resizeNeeded = false;
                     bool freqChangeNeeded = false;
                     bool bppChangeNeeded = false;
-                    string ses = "";
+                    string modeChangeDescription = "";
 
                     Mode currMode = mDisplay.Mode;
                     resizeNeeded = !currMode.Size.Equals(mModeChange.Size);
@@ -159,7 +159,7 @@ namespace Matrox.PowerDesk
                     if (resizeNeeded && bppChangeNeeded && freqChangeNeeded)
                     {
                         string fmt = StaticManagers.StringManager.GetString("CompletionTask.ChangeMode.Format.WidthHeightBppRefresh");
-                        ses = String.Format(fmt,
+                        modeChangeDescription = String.Format(fmt,
                             mModeChange.Size.Width,
                             mModeChange.Size.Height,
                             mModeChange.PixelDepth,
@@ -168,7 +168,7 @@ namespace Matrox.PowerDesk
                     else if (resizeNeeded && bppChangeNeeded)
                     {
                         string fmt = StaticManagers.StringManager.GetString("CompletionTask.ChangeMode.Format.WidthHeightBpp");
-                        ses = String.Format(
+                        modeChangeDescription = String.Format(
                             fmt,
                             mModeChange.Size.Width,
                             mModeChange.Size.Height,
@@ -179,7 +179,7 @@ namespace Matrox.PowerDesk
                     else if (resizeNeeded && freqChangeNeeded)
                     {
                         string fmt = StaticManagers.StringManager.GetString("CompletionTask.ChangeMode.Format.WidthHeightRefresh");
-                        ses = String.Format(
+                        modeChangeDescription = String.Format(
                             fmt,
                             mModeChange.Size.Width,
                             mModeChange.Size.Height,
@@ -189,26 +189,26 @@ namespace Matrox.PowerDesk
                     else if (bppChangeNeeded && freqChangeNeeded)
                     {
                         string fmt = StaticManagers.StringManager.GetString("CompletionTask.ChangeMode.Format.BppRefresh");
-                        ses = String.Format(fmt, mModeChange.PixelDepth, mModeChange.Frequency);
+                        modeChangeDescription = String.Format(fmt, mModeChange.PixelDepth, mModeChange.Frequency);
                     }
                     else if (bppChangeNeeded)
                     {
                         string fmt = StaticManagers.StringManager.GetString("CompletionTask.ChangeMode.Format.Bpp");
-                        ses = String.Format(fmt, mModeChange.PixelDepth);
+                        modeChangeDescription = String.Format(fmt, mModeChange.PixelDepth);
                     }
                     else if (freqChangeNeeded)
                     {
                         string fmt = StaticManagers.StringManager.GetString("CompletionTask.ChangeMode.Format.Refresh");
-                        ses = String.Format(fmt, mModeChange.Frequency);
+                        modeChangeDescription = String.Format(fmt, mModeChange.Frequency);
                     }
                     else if (resizeNeeded)
                     {
                         string fmt = StaticManagers.StringManager.GetString("CompletionTask.ChangeMode.Format.WidthHeight");
-                        ses = String.Format(fmt, mModeChange.Size.Width, mModeChange.Size.Height);
+                        modeChangeDescription = String.Format(fmt, mModeChange.Size.Width, mModeChange.Size.Height);
                     }
 
-                    string desc2 = StaticManagers.StringManager.GetString("CompletionTask.ChangeMode.Format.ForDisplay");
-                    return String.Format(desc2, mDisplay.DesktopIndex, ses);
+                    string modeChangeFormat = StaticManagers.StringManager.GetString("CompletionTask.ChangeMode.Format.ForDisplay");
+                    return String.Format(modeChangeFormat, mDisplay.DesktopIndex, modeChangeDescription);
                 }
             }
             bool ICompletionTask.Execute()
