@@ -532,7 +532,7 @@ Devices
 					Validate(this);
 					DriverInfo driverInfo = new DriverInfo(mDisplay.Name);
 					// Only bit 0 of the driver properties is read here; other bits are ignored.
-					return ((driverInfo.Properties & 1) != 0);
+					return ((driverInfo.Properties & DriverInfoProperties.FullScreen) != 0);
 				}
 			}
 
