@@ -246,10 +246,10 @@ public class EdidParser
 		return m_edidData[index];
 	}
 
-	private ushort ConvertValue(uint index1, uint index2)
+	private ushort ConvertValue(uint highByte, uint lowByte)
 	{
 		// The arguments are byte values, not indices. The first becomes the high byte.
-		return ((ushort) (index1 << 8 | index2));
+		return ((ushort) (highByte << 8 | lowByte));
 	}
 
 	private bool Search(byte[] sourceArray, int index, byte[] serchArray)
