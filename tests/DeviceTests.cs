@@ -6,6 +6,7 @@ using Xunit;
 
 using Matrox.PowerDesk.Devices;
 using Matrox.PowerDesk.Escapes;
+using Matrox.PowerDesk.Win32Wrapper;
 
 namespace Matrox.PowerDesk.Tests
 {
@@ -261,9 +262,9 @@ namespace Matrox.PowerDesk.Tests
 			try
 			{
 				Machine.SendToHost(Machine.WM_DISPLAYCHANGE, 0);
-				Machine.SendToHost(Machine.WM_WTSSESSION_CHANGE, 8);
+				Machine.SendToHost(Machine.WM_WTSSESSION_CHANGE, Win32.WTS_SESSION_UNLOCK);
 				Machine.SendToHost(Machine.WM_WTSSESSION_CHANGE, 99);
-				Machine.SendToHost(0x0219, 0);
+				Machine.SendToHost(Win32.WM_DEVICECHANGE, 0);
 			}
 			finally
 			{
