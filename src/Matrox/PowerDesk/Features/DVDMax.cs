@@ -341,7 +341,7 @@ namespace Matrox.PowerDesk.Features {
 
 					private IDVDMaxSourceAttributes ThisIDVDMaxSourceAttributes {
 						get {
-							return ((IDVDMaxSourceAttributes)this);
+							return this;
 						}
 					}
 
@@ -729,7 +729,7 @@ namespace Matrox.PowerDesk.Features {
 
 					private IDVDMaxDestinationAttributes ThisIDVDMaxDestinationAttributes {
 						get {
-							return ((IDVDMaxDestinationAttributes)this);
+							return this;
 						}
 					}
 				}

@@ -539,7 +539,7 @@ namespace Matrox.PowerDesk.Features {
 		
 			private IMonitorAdjust ThisIMonitorAdjust {
 				get {
-					return (IMonitorAdjust) this;
+					return this;
 				}
 			}
 		}		
