@@ -13,8 +13,8 @@ using Matrox.PowerDesk.Settings;
 namespace Matrox.PowerDesk.Tests
 {
 	/// <summary>
-	/// The board's features (jobs 26 to 33) through their singletons and the Applier, the
-	/// notifications hub (13), the feature updater (12) and the session manager (9).
+	/// The board's features through their singletons and the Applier, the notifications hub,
+	/// the feature updater and the session manager.
 	/// </summary>
 	[Collection("Host")]
 	public class FeatureTests
@@ -93,7 +93,7 @@ namespace Matrox.PowerDesk.Tests
 			}
 		}
 
-		// -- 26: the generic feature layer ------------------------------------------------------
+		// -- The generic feature layer ----------------------------------------------------------
 
 		[Fact]
 		public void FeatureLayerFindsCombinationsAndCreatesActivatesAndMovesInstances()
@@ -172,7 +172,7 @@ namespace Matrox.PowerDesk.Tests
 			Assert.Equal(new IOutput[] { o1 }, Feature.FromHandle(Adapter, zoom.Handle).Destinations);
 		}
 
-		// -- 27 to 33: each feature through its singleton ---------------------------------------
+		// -- Each feature through its singleton -------------------------------------------------
 
 		[Fact]
 		public void ZoomDualHeadShowsOutputZeroZoomedOnOutputOne()
@@ -528,7 +528,7 @@ namespace Matrox.PowerDesk.Tests
 			Assert.False(zoom.Active);
 		}
 
-		// -- 12: the feature updater ------------------------------------------------------------
+		// -- The feature updater ----------------------------------------------------------------
 
 		[Fact]
 		public void DisplayChangeTellsEveryFeatureToCheckItself()
@@ -564,7 +564,7 @@ namespace Matrox.PowerDesk.Tests
 			}
 		}
 
-		// -- 13: the notifications hub ----------------------------------------------------------
+		// -- The notifications hub --------------------------------------------------------------
 
 		private sealed class Listener : TraceListener
 		{
@@ -610,7 +610,7 @@ namespace Matrox.PowerDesk.Tests
 			Assert.Equal(1, b.Count);
 		}
 
-		// -- 9: the session manager -------------------------------------------------------------
+		// -- The session manager ----------------------------------------------------------------
 
 		[Fact]
 		public void SessionLockSwitchesPixelTouchAndZoomOff()
