@@ -5,15 +5,15 @@ public class AutoScaleHelper
 		double horizontalRation = 1.0;
 		double verticalRation = 1.0;
 
-		if ((double) System.Math.Round((double) System.Windows.Forms.Form.GetAutoScaleSize(currentFont).Width) / fontSize.Width != 1)
+		if (System.Math.Round(System.Windows.Forms.Form.GetAutoScaleSize(currentFont).Width) / fontSize.Width != 1)
 		{
 			// Compares the rounded auto-scale font size with the design font size. Any ratio other
 			// than 1 is adjusted by NormalizedScaleRatio.
-			horizontalRation = NormalizedScaleRatio((float) (int) System.Math.Round((double) System.Windows.Forms.Form.GetAutoScaleSize(currentFont).Width) / (float) fontSize.Width);
+			horizontalRation = NormalizedScaleRatio((int) System.Math.Round(System.Windows.Forms.Form.GetAutoScaleSize(currentFont).Width) / (float) fontSize.Width);
 		}
-		if ((double) System.Math.Round((double) System.Windows.Forms.Form.GetAutoScaleSize(currentFont).Height) / fontSize.Height != 1)
+		if (System.Math.Round(System.Windows.Forms.Form.GetAutoScaleSize(currentFont).Height) / fontSize.Height != 1)
 		{
-			verticalRation = NormalizedScaleRatio((float) (int) System.Math.Round((double) System.Windows.Forms.Form.GetAutoScaleSize(currentFont).Height) / (float) fontSize.Height);
+			verticalRation = NormalizedScaleRatio((int) System.Math.Round(System.Windows.Forms.Form.GetAutoScaleSize(currentFont).Height) / (float) fontSize.Height);
 		}
 		// Rounds up, so scaled sizes never come out a pixel short.
 		return new System.Drawing.Size((int) System.Math.Ceiling(orignalSize.Width * horizontalRation), (int) System.Math.Ceiling(orignalSize.Height * verticalRation));
