@@ -558,7 +558,7 @@ namespace Matrox.PowerDesk
 					unsafe
 					{
 						// Get a pointer to the bitmap data
-						byte* p = (byte*)((IntPtr)mBitmapData.Scan0).ToPointer() + 3;
+						byte* p = (byte*)mBitmapData.Scan0.ToPointer() + 3;
 						// Get the width and height in pixels
 						int width = mBitmapData.Width;
 						int height = mBitmapData.Height;

@@ -56,7 +56,7 @@ namespace Matrox.PowerDesk
 				if( mWorkingBitmap != null ) { mWorkingBitmap.Dispose(); mWorkingBitmap = null; }
 				if( mBrush != null ) { mBrush.Dispose(); mBrush = null; }
 				if( mPen != null ) { mPen.Dispose(); mPen = null; }
-				if( mSelCursor != null ) { ((IDisposable)this.mSelCursor).Dispose(); mSelCursor = null; }
+				if( mSelCursor != null ) { this.mSelCursor.Dispose(); mSelCursor = null; }
 
 				if(components != null)
 				{
@@ -330,12 +330,12 @@ namespace Matrox.PowerDesk
 				if( ending.Y > origin.Y )
 				{
 					top = selTmp.Top;
-					bottom = selTmp.Top+(int)((float)selTmp.Width * (1f/(float)mAspectRatio));
+					bottom = selTmp.Top+(int)(selTmp.Width * (1f/mAspectRatio));
 				}
 				else
 				{
 					bottom = selTmp.Bottom;
-					top = selTmp.Bottom-(int)((float)selTmp.Width * (1f/(float)mAspectRatio));
+					top = selTmp.Bottom-(int)(selTmp.Width * (1f/mAspectRatio));
 				}
 
 				if( bottom > ClientRectangle.Bottom )
@@ -370,12 +370,12 @@ namespace Matrox.PowerDesk
 				if( ending.X > origin.X )
 				{
 					left = selTmp.Left;
-					right = selTmp.Left+(int)((float)selTmp.Height * mAspectRatio);
+					right = selTmp.Left+(int)(selTmp.Height * mAspectRatio);
 				}
 				else
 				{
 					right = selTmp.Right;
-					left = selTmp.Right-(int)((float)selTmp.Height * mAspectRatio);
+					left = selTmp.Right-(int)(selTmp.Height * mAspectRatio);
 				}
 				
 				if( left < ClientRectangle.Left )
