@@ -199,15 +199,15 @@ namespace Matrox.PowerDesk
 			// processing, including destruction, still takes place.
 			switch (m.Msg)
 			{
-				case (int) Win32.WM_DEVICECHANGE: // Called once a device has been added and is available, once a device has been removed
+				case Win32.WM_DEVICECHANGE: // Called once a device has been added and is available, once a device has been removed
 					OnDeviceChanged();
 					break;
 
-				case (int) Win32.WM_DISPLAYCHANGE: // Called once the display has changed (resolution change...)
+				case Win32.WM_DISPLAYCHANGE: // Called once the display has changed (resolution change...)
 					OnDisplayChanged();
 					break;
 
-				case (int) Win32.WM_WTSSESSION_CHANGE:
+				case Win32.WM_WTSSESSION_CHANGE:
 					// WParam carries the session change code. Codes not listed here raise nothing.
 					switch ((int) m.WParam)
 					{
@@ -250,7 +250,7 @@ namespace Matrox.PowerDesk
 
 				// Unregistering uses the same version check as registering, so it is only
 				// attempted where registration took place.
-				case (int) Win32.WM_DESTROY: // Called once before the window is destroyed
+				case Win32.WM_DESTROY: // Called once before the window is destroyed
 					// Unregister session change notifications
 					if (System.Environment.OSVersion.Version.CompareTo(new System.Version(5, 1)) >= 0)
 						Win32System.WTSUnRegisterSessionNotification(m.HWnd);
