@@ -401,7 +401,7 @@ public partial class DesktopAreaSelectionForm: System.Windows.Forms.Form
 			graphicsDesktop = System.Drawing.Graphics.FromImage(bitmapDesktop);
 			System.IntPtr hdcScreen = graphicsScreen.GetHdc();
 			System.IntPtr hdcDesktop = graphicsDesktop.GetHdc();
-			GdiNative.BitBlt(hdcDesktop, 0, 0, bitmapDesktop.Width, bitmapDesktop.Height, hdcScreen, 0, 0, 13369376);
+			GdiNative.BitBlt(hdcDesktop, 0, 0, bitmapDesktop.Width, bitmapDesktop.Height, hdcScreen, 0, 0, Matrox.PowerDesk.Win32Wrapper.Win32Gdi.ROP_FLAGS.SRCCOPY);
 			graphicsScreen.ReleaseHdc(hdcScreen);
 			graphicsDesktop.ReleaseHdc(hdcDesktop);
 			// A screen copy can arrive with alpha 0. Forcing every alpha byte to 255 keeps the

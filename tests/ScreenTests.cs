@@ -68,7 +68,7 @@ namespace Matrox.PowerDesk.Tests
 			try
 			{
 				// The driver asks for task 4 on DISPLAY2; the host's watcher runs it modally.
-				Board.QueueCompletionTask(@"\\.\DISPLAY2", Board.CompletionTask(4, 0, 0, 0, 0, 0, 0, 0));
+				Board.QueueCompletionTask(@"\\.\DISPLAY2", Board.CompletionTask((int)CompletionTaskId.ResetCursorShape, 0, 0, 0, 0, 0, 0, 0));
 				Machine.WaitFor(() => watch.Form != null && watch.Form.IsDisposed, "the cursor-shape form to close");
 			}
 			finally

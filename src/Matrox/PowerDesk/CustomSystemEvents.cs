@@ -141,7 +141,7 @@ namespace Matrox.PowerDesk
 
 			// Register to receive session change notifications for this session only
 			if (System.Environment.OSVersion.Version.CompareTo(new System.Version(5, 1)) >= 0)
-				Win32System.WTSRegisterSessionNotification(mWindow.Handle, 0);
+				Win32System.WTSRegisterSessionNotification(mWindow.Handle, Win32System.WTS_NOTIFY.FOR_THIS_SESSION);
 		}
 
 		/// <summary>

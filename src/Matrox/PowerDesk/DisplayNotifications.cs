@@ -164,7 +164,7 @@ namespace Matrox.PowerDesk
             {
                     switch( completionTask.lTaskID )
                     {
-                        case 0:
+                        case ( int )CompletionTaskId.Nop:
                             break;
                         case 7:
                             Matrox.PowerDesk.DriverNotify.PanLock.Execute( mDisplay );
