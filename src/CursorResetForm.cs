@@ -68,10 +68,10 @@ public class CursorResetForm : System.Windows.Forms.Form
 	private void OnFormLoad(object sender, System.EventArgs e)
 	{
 		// place the form at the top-left corner of the display, offset like the current display's work area
-		IDesktopDisplay dis = DisplayProvider.CurrentDisplay;
+		IDesktopDisplay current = DisplayProvider.CurrentDisplay;
 
 		// The form is placed at the target display's corner, shifted by the current display's
 		// work-area inset.
-		this.Location = new System.Drawing.Point(m_display.Area.Left + (dis.WorkArea.Left - dis.Area.Left), m_display.Area.Top + (dis.WorkArea.Top - dis.Area.Top));
+		this.Location = new System.Drawing.Point(m_display.Area.Left + (current.WorkArea.Left - current.Area.Left), m_display.Area.Top + (current.WorkArea.Top - current.Area.Top));
 	}
 }
