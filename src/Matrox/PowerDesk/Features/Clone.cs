@@ -89,10 +89,10 @@ namespace Matrox.PowerDesk.Features
             // returns.
             ArrayList combinations = new ArrayList();
             
-            foreach (IOutput[] secombination in Feature.GetAllSupportedSourceCombinations(FeatureType.Clone, adapter))
+            foreach (IOutput[] source_combination in Feature.GetAllSupportedSourceCombinations(FeatureType.Clone, adapter))
             {
                 ArrayList outputs = new ArrayList();
-                foreach (IOutput output in secombination)
+                foreach (IOutput output in source_combination)
                 {
                     outputs.Add(AttachedOutput.FromOutput(output));
                 }
