@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Channels;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -28,11 +29,18 @@ namespace Matrox.PowerDesk.Tests
 			mHost.IsBackground = true;
 			mHost.Start();
 			// The host answers once Main runs its message loop, after all services have started.
+			// Until it has registered its channels and its control, asking the singletons from here
+			// would fail inside their mutex or overwrite the control this thread shares with the host.
 			for (int attempt = 0; ; attempt++)
 			{
 				Thread.Sleep(100);
 				try
 				{
+					if (ChannelServices.RegisteredChannels.Length < 2
+						|| Singleton.GetInstance("PowerDesk.SingletonThread.Control", null, null) == null)
+					{
+						throw new InvalidOperationException("the host has not registered its control yet");
+					}
 					SingletonThread.Invoke(new MethodInvoker(delegate() { }), null);
 					break;
 				}
