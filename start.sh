@@ -7,4 +7,4 @@ OUT="$PWD/host/bin/Release/net48"
 . ./stubs/machine.sh
 # Trace lines (each step of the start) go to the console.
 export MONO_TRACE_LISTENER=Console.Out
-exec xvfb-run -a -s "-screen 0 2560x1024x24" mono "$OUT/PowerDesk.exe" "$@"
+exec xvfb-run -a -s "-screen 0 2560x1024x24 -noreset" mono "$OUT/PowerDesk.exe" "$@"
