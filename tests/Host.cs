@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting.Channels;
@@ -7,6 +8,7 @@ using System.Windows.Forms;
 using Xunit;
 
 using Matrox.PowerDesk.Escapes;
+using Matrox.PowerDesk.Win32Wrapper;
 
 // A plug-in that needs a newer PowerDesk than the library's 8.0: the plug-in scan must leave it out.
 [assembly: Matrox.PowerDesk.Plugins.PowerDeskRequiredVersion("9.0")]
@@ -102,6 +104,16 @@ namespace Matrox.PowerDesk.Tests
 			StubReset();
 			Board.Reset();
 			SendToHost(WM_DISPLAYCHANGE, 0);
+		}
+
+		/// <summary>
+		/// Where the Windows stand-in has the cursor.
+		/// </summary>
+		public static Point WindowsCursor()
+		{
+			Win32.POINTL position;
+			Win32Windows.GetCursorPos(out position);
+			return new Point(position.x, position.y);
 		}
 
 		/// <summary>

@@ -11,7 +11,6 @@ using Microsoft.Win32;
 using Xunit;
 
 using Matrox.PowerDesk.Escapes;
-using Matrox.PowerDesk.Win32Wrapper;
 
 namespace Matrox.PowerDesk.Tests
 {
@@ -43,7 +42,7 @@ namespace Matrox.PowerDesk.Tests
 						if (CursorAtShapeChange.IsEmpty)
 						{
 							Bounds = form.Bounds;
-							CursorAtShapeChange = WindowsCursor();
+							CursorAtShapeChange = Machine.WindowsCursor();
 						}
 					};
 				}
@@ -51,18 +50,11 @@ namespace Matrox.PowerDesk.Tests
 			}
 		}
 
-		private static Point WindowsCursor()
-		{
-			Win32.POINTL position;
-			Win32Windows.GetCursorPos(out position);
-			return new Point(position.x, position.y);
-		}
-
 		[Fact]
 		public void CursorShapeTaskShowsTheFormAtTheDisplayCornerAndPutsTheCursorBack()
 		{
 			Machine.Reset();
-			Point start = WindowsCursor();
+			Point start = Machine.WindowsCursor();
 			CursorShapeWatch watch = new CursorShapeWatch();
 			Application.AddMessageFilter(watch);
 			try
@@ -79,7 +71,7 @@ namespace Matrox.PowerDesk.Tests
 			// DISPLAY2's corner (1280,0), shifted by the primary's 30-pixel taskbar.
 			Assert.Equal(new Point(1280, 30), watch.Bounds.Location);
 			Assert.True(watch.Bounds.Contains(watch.CursorAtShapeChange), "cursor at " + watch.CursorAtShapeChange + ", form at " + watch.Bounds);
-			Assert.Equal(start, WindowsCursor());
+			Assert.Equal(start, Machine.WindowsCursor());
 			Machine.Reset();
 		}
 

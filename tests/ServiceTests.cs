@@ -10,7 +10,6 @@ using Matrox.PowerDesk.DriverNotify;
 using Matrox.PowerDesk.Escapes;
 using Matrox.PowerDesk.Plugins;
 using Matrox.PowerDesk.Settings;
-using Matrox.PowerDesk.Win32Wrapper;
 
 namespace Matrox.PowerDesk.Tests
 {
@@ -20,13 +19,6 @@ namespace Matrox.PowerDesk.Tests
 		private static HardwareNotifications Service
 		{
 			get { return (HardwareNotifications)PluginInstances.GetPlugin(typeof(HardwareNotifications)); }
-		}
-
-		private static Point Cursor()
-		{
-			Win32.POINTL cursor;
-			Win32Windows.GetCursorPos(out cursor);
-			return new Point(cursor.x, cursor.y);
 		}
 
 		[Fact]
@@ -82,7 +74,7 @@ namespace Matrox.PowerDesk.Tests
 			int reboots = Machine.StubGetExitWindowsRequest(out flags, out granted);
 
 			Board.QueueCompletionTask(@"\\.\DISPLAY2", Board.CompletionTask((int)CompletionTaskId.SetCursorPosition, 1, 0, 0, 0, 0, 30, 40));
-			Machine.WaitFor(() => Cursor() == new Point(1310, 40), "the cursor placed on DISPLAY2");
+			Machine.WaitFor(() => Machine.WindowsCursor() == new Point(1310, 40), "the cursor placed on DISPLAY2");
 			Board.QueueCompletionTask(@"\\.\DISPLAY2", Board.CompletionTask((int)CompletionTaskId.ModeChange, 1, 800, 600, 16, 60, 0, 0));
 			IAttachedDisplay second = AttachedDisplay.FromDisplay(Display.FromName(@"\\.\DISPLAY2"));
 			Machine.WaitFor(() => second.Mode.Size == new Size(800, 600), "the mode change");
